@@ -1,0 +1,542 @@
+// Stand-in for the outside Pixcavator object-analysis engine, written for this project from the
+// description in DESIGN.md ("The analysis engine"). It is not the original engine: it computes the
+// dark and light objects of an image with a union-find over the pixels, sorted from dark to light.
+
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+
+namespace Pixcavator
+{
+    /// <summary>
+    /// Finds the dark and light objects of one channel of an image and writes them in the format
+    /// cellCounter reads.
+    /// </summary>
+    /// <remarks>
+    /// Dark objects: the pixels are added from dark to light; each new pixel joins its
+    /// 4-neighbours already added, and regions that meet are merged (union-find). A region is
+    /// born at its darkest gray (Birth) and dies at the gray where it merges into an older region
+    /// (Death): the older is the one born darker, and of two born at the same gray the one whose
+    /// first pixel comes first in row-major order. What lies outside the image counts as a region
+    /// older than every other, joined by the pixels on the image's border. So the one region that
+    /// never dies is the background, everything that reaches the border, and regions that touch
+    /// the border are not objects. The object is the region as it was just before it died: the
+    /// 4-connected pixels darker than Death around its first pixel. Regions that die at the gray
+    /// they were born at (contrast 0) are not darker than their surroundings and are not objects.
+    /// Light objects are the same on the inverted gray (255 - gray), and their Birth and Death are
+    /// reported on that inverted scale, so that for both kinds Death &gt; Birth, contrast is
+    /// Death - Birth and TotalIntegral is the sum of (Death - level) over the pixels.
+    /// </remarks>
+    public static class Engine
+    {
+        #region Constants
+
+        /// <summary>Dim of a dark object.</summary>
+        public const int DarkDim = 0;
+
+        /// <summary>Dim of a light object.</summary>
+        public const int LightDim = 1;
+
+        private static readonly int[] StepX = { 0, 1, 0, -1 };
+        private static readonly int[] StepY = { -1, 0, 1, 0 };
+
+        #endregion
+
+        #region Public API
+
+        /// <summary>
+        /// Analyses the image file and writes its objects to the two output files.
+        /// </summary>
+        /// <returns>The objects written, most salient first.</returns>
+        public static List<DetectedObject> Run(string inputFile, string outputFile, string outputPointsFile,
+            int area, int contrast, int roundness, int saliency, int channel)
+        {
+            List<DetectedObject> objects = Analyse(inputFile, channel, area, contrast, roundness, saliency);
+            WriteResults(objects, outputFile, outputPointsFile);
+            return objects;
+        }
+
+        /// <summary>
+        /// Finds the dark and light objects of one channel of the image file.
+        /// </summary>
+        /// <param name="channel">0 red, 1 green, 2 blue.</param>
+        /// <param name="area">The least area (pixels) of an object.</param>
+        /// <param name="contrast">The least contrast (Death - Birth) of an object.</param>
+        /// <param name="roundness">Accepted and ignored: roundness is not computed (0 means no filter).</param>
+        /// <param name="saliency">The least area x contrast of an object.</param>
+        /// <returns>The objects kept, most salient first.</returns>
+        public static List<DetectedObject> Analyse(string inputFile, int channel, int area, int contrast,
+            int roundness, int saliency)
+        {
+            int width;
+            int height;
+            byte[] gray;
+            using (Bitmap bitmap = new Bitmap(inputFile))
+            {
+                gray = ReadChannel(bitmap, channel, out width, out height);
+            }
+            return Analyse(gray, width, height, area, contrast, roundness, saliency);
+        }
+
+        /// <summary>
+        /// Finds the dark and light objects of a gray image (row-major, width x height).
+        /// </summary>
+        /// <returns>The objects kept, most salient first.</returns>
+        public static List<DetectedObject> Analyse(byte[] gray, int width, int height, int area, int contrast,
+            int roundness, int saliency)
+        {
+            List<DetectedObject> objects = FindObjects(gray, width, height, DarkDim, area, contrast, saliency);
+
+            byte[] inverted = new byte[gray.Length];
+            for (int i = 0; i < gray.Length; i++)
+                inverted[i] = (byte)(255 - gray[i]);
+            objects.AddRange(FindObjects(inverted, width, height, LightDim, area, contrast, saliency));
+
+            objects.Sort(CompareBySaliency);
+            return objects;
+        }
+
+        /// <summary>
+        /// Reads one channel of a bitmap as gray levels, row-major.
+        /// </summary>
+        /// <param name="channel">0 red, 1 green, 2 blue.</param>
+        public static byte[] ReadChannel(Bitmap bitmap, int channel, out int width, out int height)
+        {
+            if (channel < 0 || channel > 2)
+                throw new ArgumentOutOfRangeException("channel", channel, "The channel is 0 (red), 1 (green) or 2 (blue).");
+
+            width = bitmap.Width;
+            height = bitmap.Height;
+            Rectangle rect = new Rectangle(0, 0, width, height);
+            byte[] gray = new byte[width * height];
+
+            using (Bitmap copy = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics graphics = Graphics.FromImage(copy))
+                {
+                    graphics.CompositingMode = CompositingMode.SourceCopy;
+                    graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                    graphics.PixelOffsetMode = PixelOffsetMode.Half;
+                    graphics.DrawImage(bitmap, rect, 0, 0, width, height, GraphicsUnit.Pixel);
+                }
+
+                BitmapData data = copy.LockBits(rect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    // 32bpp ARGB lies in memory as B, G, R, A.
+                    int offset = 2 - channel;
+                    byte[] row = new byte[width * 4];
+                    for (int y = 0; y < height; y++)
+                    {
+                        Marshal.Copy(new IntPtr(data.Scan0.ToInt64() + (long)y * data.Stride), row, 0, row.Length);
+                        int index = y * width;
+                        for (int x = 0; x < width; x++)
+                            gray[index + x] = row[4 * x + offset];
+                    }
+                }
+                finally
+                {
+                    copy.UnlockBits(data);
+                }
+            }
+            return gray;
+        }
+
+        /// <summary>
+        /// Finds the dark objects of a gray image (row-major, width x height), labelled with dim.
+        /// Call it on the inverted gray for the light objects.
+        /// </summary>
+        /// <returns>The objects kept, in the order they died.</returns>
+        public static List<DetectedObject> FindObjects(byte[] levels, int width, int height, int dim,
+            int area, int contrast, int saliency)
+        {
+            int n = width * height;
+            if (levels.Length != n)
+                throw new ArgumentException("The image holds width x height levels.", "levels");
+
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            int[] order = SortByLevel(levels);
+            Console.WriteLine("sort " + sw.ElapsedMilliseconds);
+            UnionFind regions = new UnionFind(levels);
+            List<DetectedObject> objects = new List<DetectedObject>();
+            List<int> starts = new List<int>();
+            int[] roots = new int[5];
+
+            for (int k = 0; k < n; k++)
+            {
+                int p = order[k];
+                int level = levels[p];
+                int x = p % width;
+                int y = p / width;
+
+                // The distinct regions among the neighbours already added, and the outside.
+                int count = 0;
+                if (x > 0 && regions.IsAdded(p - 1))
+                    count = AddDistinct(roots, count, regions.Find(p - 1));
+                if (x < width - 1 && regions.IsAdded(p + 1))
+                    count = AddDistinct(roots, count, regions.Find(p + 1));
+                if (y > 0 && regions.IsAdded(p - width))
+                    count = AddDistinct(roots, count, regions.Find(p - width));
+                if (y < height - 1 && regions.IsAdded(p + width))
+                    count = AddDistinct(roots, count, regions.Find(p + width));
+                if (x == 0 || y == 0 || x == width - 1 || y == height - 1)
+                    count = AddDistinct(roots, count, regions.Outside);
+
+                if (count == 0)
+                {
+                    regions.Create(p);
+                    continue;
+                }
+
+                int oldest = roots[0];
+                for (int i = 1; i < count; i++)
+                {
+                    if (regions.IsOlder(roots[i], oldest))
+                        oldest = roots[i];
+                }
+
+                for (int i = 0; i < count; i++)
+                {
+                    int root = roots[i];
+                    if (root == oldest)
+                        continue;
+
+                    // The younger region dies here, as it was before this level.
+                    regions.Snapshot(root, level);
+                    int birth = levels[root];
+                    int objectArea = regions.SnapshotArea(root);
+                    long objectSaliency = (long)objectArea * (level - birth);
+                    if (level > birth && objectArea >= area && level - birth >= contrast && objectSaliency >= saliency)
+                    {
+                        DetectedObject item = new DetectedObject();
+                        item.Birth = birth;
+                        item.Dim = dim;
+                        item.Frame = 0;
+                        item.Integral = objectArea;
+                        item.TotalIntegral = (int)((long)objectArea * level - regions.SnapshotSum(root));
+                        item.Death = level;
+                        item.Curvature = 0;
+                        objects.Add(item);
+                        starts.Add(regions.SnapshotFirst(root));
+                    }
+                    regions.Merge(root, oldest, level);
+                }
+                regions.Add(p, oldest);
+            }
+
+            Console.WriteLine("loop " + sw.ElapsedMilliseconds);
+            // Contours only for the objects kept.
+            for (int i = 0; i < objects.Count; i++)
+            {
+                DetectedObject item = objects[i];
+                item.Contour = TraceContour(levels, width, height, starts[i], item.Death);
+                item.ContourCount = item.Contour.Length;
+                item.Length = item.Contour.Length;
+            }
+            Console.WriteLine("trace " + sw.ElapsedMilliseconds);
+            return objects;
+        }
+
+        /// <summary>
+        /// Writes per object nine lines to outputFile (Birth, Dim, Frame, Integral, Length,
+        /// TotalIntegral, Death, Curvature, ContourCount) and its ContourCount points, X then Y
+        /// on separate lines, to outputPointsFile.
+        /// </summary>
+        public static void WriteResults(IEnumerable<DetectedObject> objects, string outputFile, string outputPointsFile)
+        {
+            using (StreamWriter values = new StreamWriter(outputFile, false))
+            using (StreamWriter points = new StreamWriter(outputPointsFile, false))
+            {
+                foreach (DetectedObject item in objects)
+                {
+                    WriteInt(values, item.Birth);
+                    WriteInt(values, item.Dim);
+                    WriteInt(values, item.Frame);
+                    WriteInt(values, item.Integral);
+                    WriteInt(values, item.Length);
+                    WriteInt(values, item.TotalIntegral);
+                    WriteInt(values, item.Death);
+                    WriteInt(values, item.Curvature);
+                    WriteInt(values, item.ContourCount);
+
+                    for (int i = 0; i < item.ContourCount; i++)
+                    {
+                        WriteInt(points, item.Contour[i].X);
+                        WriteInt(points, item.Contour[i].Y);
+                    }
+                }
+            }
+        }
+
+        #endregion
+
+        #region Private helpers
+
+        private static void WriteInt(StreamWriter writer, int value)
+        {
+            writer.WriteLine(value.ToString(CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>Most salient first; ties: dark first, then by Birth, then top-left first.</summary>
+        private static int CompareBySaliency(DetectedObject a, DetectedObject b)
+        {
+            int result = b.Saliency.CompareTo(a.Saliency);
+            if (result == 0)
+                result = a.Dim.CompareTo(b.Dim);
+            if (result == 0)
+                result = a.Birth.CompareTo(b.Birth);
+            if (result == 0)
+                result = a.Contour[0].Y.CompareTo(b.Contour[0].Y);
+            if (result == 0)
+                result = a.Contour[0].X.CompareTo(b.Contour[0].X);
+            return result;
+        }
+
+        private static int AddDistinct(int[] roots, int count, int root)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (roots[i] == root)
+                    return count;
+            }
+            roots[count] = root;
+            return count + 1;
+        }
+
+        /// <summary>
+        /// The pixel indices from dark to light; equal levels in row-major order (counting sort).
+        /// </summary>
+        private static int[] SortByLevel(byte[] levels)
+        {
+            int[] next = new int[256];
+            for (int i = 0; i < levels.Length; i++)
+                next[levels[i]]++;
+            int position = 0;
+            for (int level = 0; level < 256; level++)
+            {
+                int count = next[level];
+                next[level] = position;
+                position += count;
+            }
+            int[] order = new int[levels.Length];
+            for (int i = 0; i < levels.Length; i++)
+                order[next[levels[i]]++] = i;
+            return order;
+        }
+
+        /// <summary>
+        /// Traces the outer boundary of the 4-connected region of pixels below death that holds
+        /// start, the region's top-left pixel (its upper neighbour is outside it). The walk follows
+        /// the cracks between the region's pixels and the others, clockwise on screen, never
+        /// crossing between diagonal pixels, and returns the region's pixels along it.
+        /// </summary>
+        private static Point[] TraceContour(byte[] levels, int width, int height, int start, int death)
+        {
+            List<Point> points = new List<Point>();
+            int startX = start % width;
+            int startY = start / width;
+            int x = startX;
+            int y = startY;
+            // The side of the current pixel that faces outside (0 up, 1 right, 2 down, 3 left);
+            // the walk goes along that side with the outside on its left.
+            int side = 0;
+            points.Add(new Point(x, y));
+
+            do
+            {
+                int ahead = (side + 1) & 3;
+                int aheadX = x + StepX[ahead];
+                int aheadY = y + StepY[ahead];
+                if (!IsInside(levels, width, height, aheadX, aheadY, death))
+                {
+                    // Outer corner: turn right around the same pixel.
+                    side = ahead;
+                }
+                else
+                {
+                    int diagonalX = aheadX + StepX[side];
+                    int diagonalY = aheadY + StepY[side];
+                    if (IsInside(levels, width, height, diagonalX, diagonalY, death))
+                    {
+                        // Inner corner: turn left onto the diagonal pixel.
+                        x = diagonalX;
+                        y = diagonalY;
+                        side = (side + 3) & 3;
+                    }
+                    else
+                    {
+                        x = aheadX;
+                        y = aheadY;
+                    }
+                }
+
+                Point last = points[points.Count - 1];
+                if (last.X != x || last.Y != y)
+                    points.Add(new Point(x, y));
+            } while (x != startX || y != startY || side != 0);
+
+            if (points.Count > 1 && points[points.Count - 1] == points[0])
+                points.RemoveAt(points.Count - 1);
+            return points.ToArray();
+        }
+
+        private static bool IsInside(byte[] levels, int width, int height, int x, int y, int death)
+        {
+            return x >= 0 && y >= 0 && x < width && y < height && levels[y * width + x] < death;
+        }
+
+        #endregion
+
+        #region Union-find
+
+        /// <summary>
+        /// The regions of the pixels added so far. A region's root is its first pixel (its birth
+        /// pixel), because the older region always absorbs the younger. Index n stands for the
+        /// outside of the image. Each region keeps its area, sum of levels and first pixel in
+        /// row-major order, and a snapshot of them as they were before the current level.
+        /// </summary>
+        private sealed class UnionFind
+        {
+            /// <summary>A root's data, kept together so that one memory read brings all of it.</summary>
+            private struct Region
+            {
+                public long Sum;
+                public long SnapshotSum;
+                public int Area;
+                public int First;
+                public int SnapshotArea;
+                public int SnapshotFirst;
+                public int SnapshotLevel;
+            }
+
+            private readonly byte[] _levels;
+            private readonly int[] _parent;
+            private readonly Region[] _regions;
+            private readonly int _outside;
+
+            public UnionFind(byte[] levels)
+            {
+                int n = levels.Length;
+                _levels = levels;
+                _outside = n;
+                _parent = new int[n + 1];
+                for (int i = 0; i < n; i++)
+                    _parent[i] = -1;
+                _parent[n] = n;
+                _regions = new Region[n + 1];
+            }
+
+            /// <summary>The region standing for the outside of the image.</summary>
+            public int Outside
+            {
+                get { return _outside; }
+            }
+
+            public bool IsAdded(int p)
+            {
+                return _parent[p] != -1;
+            }
+
+            public int Find(int p)
+            {
+                int[] parent = _parent;
+                while (parent[p] != p)
+                {
+                    int grand = parent[parent[p]];
+                    parent[p] = grand;
+                    p = grand;
+                }
+                return p;
+            }
+
+            /// <summary>True when root a was born before root b.</summary>
+            public bool IsOlder(int a, int b)
+            {
+                if (a == _outside)
+                    return true;
+                if (b == _outside)
+                    return false;
+                return _levels[a] < _levels[b] || (_levels[a] == _levels[b] && a < b);
+            }
+
+            public void Create(int p)
+            {
+                _parent[p] = p;
+                Region region = new Region();
+                region.Area = 1;
+                region.Sum = _levels[p];
+                region.First = p;
+                // Nothing of it lies below its own level.
+                region.SnapshotLevel = _levels[p];
+                region.SnapshotFirst = p;
+                _regions[p] = region;
+            }
+
+            /// <summary>Records the region as it is before it changes at this level.</summary>
+            public void Snapshot(int root, int level)
+            {
+                if (root != _outside)
+                    Snapshot(ref _regions[root], level);
+            }
+
+            public int SnapshotArea(int root)
+            {
+                return _regions[root].SnapshotArea;
+            }
+
+            public long SnapshotSum(int root)
+            {
+                return _regions[root].SnapshotSum;
+            }
+
+            public int SnapshotFirst(int root)
+            {
+                return _regions[root].SnapshotFirst;
+            }
+
+            /// <summary>Merges the younger root into the older one at this level.</summary>
+            public void Merge(int younger, int older, int level)
+            {
+                _parent[younger] = older;
+                if (older == _outside)
+                    return;
+                Snapshot(ref _regions[older], level);
+                _regions[older].Area += _regions[younger].Area;
+                _regions[older].Sum += _regions[younger].Sum;
+                if (_regions[younger].First < _regions[older].First)
+                    _regions[older].First = _regions[younger].First;
+            }
+
+            /// <summary>Adds pixel p, of the current level, to the region root.</summary>
+            public void Add(int p, int root)
+            {
+                _parent[p] = root;
+                if (root == _outside)
+                    return;
+                int level = _levels[p];
+                Snapshot(ref _regions[root], level);
+                _regions[root].Area++;
+                _regions[root].Sum += level;
+                if (p < _regions[root].First)
+                    _regions[root].First = p;
+            }
+
+            private static void Snapshot(ref Region region, int level)
+            {
+                if (region.SnapshotLevel >= level)
+                    return;
+                region.SnapshotLevel = level;
+                region.SnapshotArea = region.Area;
+                region.SnapshotSum = region.Sum;
+                region.SnapshotFirst = region.First;
+            }
+        }
+
+        #endregion
+    }
+}
