@@ -127,6 +127,7 @@ namespace cellAnalyst
 
             // Blocks until a handler calls Close; the outputs are read only afterwards.
             this.ShowDialog();
+            ParentAlbum = _selectedAlbum;
 
             processSubfolders = ProcessSubfoldersComboBox.IsChecked.Value;
             area = _area;
