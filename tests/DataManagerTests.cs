@@ -12,15 +12,15 @@ using Xunit;
 namespace tests
 {
     /// <summary>
-    /// Each test works on a new database in a temporary folder, through DataManager as
-    /// cellAnalyst's MainWindow calls it.
+    /// Each test works on a new database in a temporary folder, through DataManager as the
+    /// programs call it.
     /// </summary>
-    public class DataManagerTests : IDisposable
+    public abstract class DatabaseTest : IDisposable
     {
         protected readonly string _folder;
         protected readonly Album _root;
 
-        public DataManagerTests()
+        protected DatabaseTest()
         {
             _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(_folder);
@@ -64,7 +64,10 @@ namespace tests
             DataManager.InsertImage(image);
             return image;
         }
+    }
 
+    public class DataManagerTests : DatabaseTest
+    {
         private static string[] Names(IEnumerable<Album> albums)
         {
             return albums.Select(album => album.Name).ToArray();
