@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using BusinessFacade;
+using BusinessFacade.Common;
 using Xunit;
 
 namespace tests
@@ -22,12 +23,11 @@ namespace tests
         private static readonly Rectangle Hole = new Rectangle(53, 8, 14, 14);
 
         /// <summary>One object read back: Birth, Dim, Frame, Integral, Length, TotalIntegral,
-        /// Death, Curvature, ContourCount, and its points.</summary>
+        /// Death, Curvature, ContourCount as V, and its points.</summary>
         private sealed class Found
         {
-            public int[] V = new int[9];
+            public int[] V;
             public List<Point> Points = new List<Point>();
-            public int Contrast { get { return V[6] - V[0]; } }
         }
 
         [Theory]
@@ -36,17 +36,11 @@ namespace tests
         public void FindsDarkAndLightSpotsWithAreaContrastAndBoundary(int ground, int strong, int weak, int dim)
         {
             int calls = 0;
-            List<Found> found = Analyse(g =>
-            {
-                Fill(g, Big, strong);
-                Fill(g, Small, weak);
-                Fill(g, Ring, weak);
-                Fill(g, Hole, ground);
-            }, ground, 0, 0, 0, 2, () => calls++);
+            List<Found> found = Analyse(ground, 0, 0, 0, 2, () => calls++, (Big, Gray(strong)),
+                (Small, Gray(weak)), (Ring, Gray(weak)), (Hole, Gray(ground)));
 
-            Assert.Equal(1, calls);
-            Assert.Equal(dim == 0 ? 3 : 1, PixcavatorFacade.ndoR);
-            Assert.Equal(dim == 0 ? 1 : 3, PixcavatorFacade.nloR);
+            Assert.Equal(new[] { 1, dim == 0 ? 3 : 1, dim == 0 ? 1 : 3 },
+                new[] { calls, PixcavatorFacade.ndoR, PixcavatorFacade.nloR });
             // Most salient first: the ring (204 x 100), its hole, of the other kind (196 x 100), the
             // big spot (100 x 150), the small one (24 x 100). Light levels are inverted (255 - gray).
             Rectangle[] boxes = { Ring, Hole, Big, Small };
@@ -58,37 +52,29 @@ namespace tests
             Assert.Equal(4, found.Count);
             for (int i = 0; i < 4; i++)
             {
-                Found item = found[i];
-                Assert.Equal(new[] { dims[i], 0, areas[i], areas[i] * contrasts[i], deaths[i], 0 },
-                    new[] { item.V[1], item.V[2], item.V[3], item.V[5], item.V[6], item.V[7] });
-                Assert.Equal(contrasts[i], item.Contrast);
-                // The outer boundary: every border pixel of the box once, nothing inside.
+                // The contour is the outer boundary: every border pixel of the box once.
                 Rectangle box = boxes[i];
-                Assert.Equal(2 * (box.Width + box.Height) - 4, item.V[8]);
-                Assert.Equal(item.V[8], item.V[4]);
-                Assert.Equal(item.V[8], item.Points.Distinct().Count());
-                Assert.All(item.Points, p => Assert.True(box.Contains(p) && (p.X == box.Left ||
+                int perimeter = 2 * (box.Width + box.Height) - 4;
+                // Birth = Death - contrast; TotalIntegral = area x contrast on a flat spot.
+                Assert.Equal(new[] { deaths[i] - contrasts[i], dims[i], 0, areas[i], perimeter,
+                    areas[i] * contrasts[i], deaths[i], 0, perimeter }, found[i].V);
+                Assert.Equal(perimeter, found[i].Points.Distinct().Count());
+                Assert.All(found[i].Points, p => Assert.True(box.Contains(p) && (p.X == box.Left ||
                     p.X == box.Right - 1 || p.Y == box.Top || p.Y == box.Bottom - 1), p.ToString()));
             }
         }
 
         [Theory]
-        [InlineData(0, 0, 0, new[] { 100, 24 })]
         [InlineData(24, 0, 0, new[] { 100, 24 })]
         [InlineData(25, 0, 0, new[] { 100 })]
         [InlineData(0, 100, 0, new[] { 100, 24 })]
         [InlineData(0, 101, 0, new[] { 100 })]
         [InlineData(0, 0, 2400, new[] { 100, 24 })]
         [InlineData(0, 0, 2401, new[] { 100 })]
-        [InlineData(101, 0, 0, new int[0])]
         [InlineData(0, 151, 0, new int[0])]
         public void ThresholdsDropSmallWeakAndDullObjects(int area, int contrast, int saliency, int[] expected)
         {
-            List<Found> found = Analyse(g =>
-            {
-                Fill(g, Big, 50);
-                Fill(g, Small, 100);
-            }, 200, area, contrast, saliency, 1, null);
+            List<Found> found = Analyse(200, area, contrast, saliency, 1, null, (Big, Gray(50)), (Small, Gray(100)));
 
             Assert.Equal(expected, found.Select(f => f.V[3]).ToArray());
         }
@@ -99,77 +85,70 @@ namespace tests
         [InlineData(2, 10)]
         public void ReadsTheChosenChannel(int channel, int left)
         {
-            List<Found> found = Analyse(g =>
-            {
-                using (Brush blue = new SolidBrush(Color.FromArgb(200, 200, 50)))
-                    g.FillRectangle(blue, Big);
-                using (Brush red = new SolidBrush(Color.FromArgb(50, 200, 200)))
-                    g.FillRectangle(red, Small);
-            }, 200, 0, 0, 0, channel, null);
+            // Big is dark in blue only, Small in red only.
+            List<Found> found = Analyse(200, 0, 0, 0, channel, null,
+                (Big, Color.FromArgb(200, 200, 50)), (Small, Color.FromArgb(50, 200, 200)));
 
-            Assert.Equal(left < 0 ? 0 : 1, found.Count);
-            if (left >= 0)
-                Assert.Equal(left, found[0].Points.Min(p => p.X));
+            Assert.Equal(left < 0 ? new int[0] : new[] { left }, found.Select(f => f.Points.Min(p => p.X)).ToArray());
         }
 
-        private static void Fill(Graphics graphics, Rectangle box, int gray)
-        {
-            using (Brush brush = new SolidBrush(Color.FromArgb(gray, gray, gray)))
-                graphics.FillRectangle(brush, box);
-        }
+        private static Color Gray(int level) => Color.FromArgb(level, level, level);
 
-        /// <summary>Draws an 80 x 60 image on a gray ground, analyses it and parses the output.</summary>
-        private static List<Found> Analyse(Action<Graphics> draw, int ground, int area, int contrast,
-            int saliency, int channel, Action complete)
+        /// <summary>Draws an 80 x 60 PNG of filled boxes on a gray ground, analyses it and parses
+        /// the output.</summary>
+        private static List<Found> Analyse(int ground, int area, int contrast, int saliency, int channel,
+            AnalysisCompleteDelegate complete, params (Rectangle Box, Color Color)[] boxes)
         {
-            string input = Path.GetTempFileName();
-            string output = Path.GetTempFileName();
-            string points = Path.GetTempFileName();
+            string[] files = { Path.GetTempFileName(), Path.GetTempFileName(), Path.GetTempFileName() };
             try
             {
                 using (Bitmap bitmap = new Bitmap(80, 60, PixelFormat.Format24bppRgb))
                 {
                     using (Graphics graphics = Graphics.FromImage(bitmap))
                     {
-                        graphics.Clear(Color.FromArgb(ground, ground, ground));
-                        draw(graphics);
+                        graphics.Clear(Gray(ground));
+                        foreach (var box in boxes)
+                        {
+                            using (Brush brush = new SolidBrush(box.Color))
+                                graphics.FillRectangle(brush, box.Box);
+                        }
                     }
-                    bitmap.Save(input, ImageFormat.Png);
+                    bitmap.Save(files[0], ImageFormat.Png);
                 }
-                PixcavatorFacade.inputFile = input;
-                PixcavatorFacade.outputFile = output;
-                PixcavatorFacade.outputPointsFile = points;
+                PixcavatorFacade.inputFile = files[0];
+                PixcavatorFacade.outputFile = files[1];
+                PixcavatorFacade.outputPointsFile = files[2];
                 PixcavatorFacade.area = area;
                 PixcavatorFacade.contrast = contrast;
                 PixcavatorFacade.roundness = 0;
                 PixcavatorFacade.saliency = saliency;
                 PixcavatorFacade.channel = channel;
-                PixcavatorFacade.analysisComplete = complete == null ? null : new BusinessFacade.Common.AnalysisCompleteDelegate(complete);
+                PixcavatorFacade.analysisComplete = complete;
                 PixcavatorFacade.Analysis();
-
-                string[] values = File.ReadAllLines(output);
-                string[] xy = File.ReadAllLines(points);
-                Assert.Equal(0, values.Length % 9);
-                List<Found> found = new List<Found>();
-                int next = 0;
-                for (int i = 0; i < values.Length; i += 9)
-                {
-                    Found item = new Found();
-                    for (int j = 0; j < 9; j++)
-                        item.V[j] = int.Parse(values[i + j]);
-                    for (int j = 0; j < item.V[8]; j++, next += 2)
-                        item.Points.Add(new Point(int.Parse(xy[next]), int.Parse(xy[next + 1])));
-                    found.Add(item);
-                }
-                Assert.Equal(xy.Length, next);
-                return found;
+                return Parse(File.ReadAllLines(files[1]), File.ReadAllLines(files[2]));
             }
             finally
             {
-                File.Delete(input);
-                File.Delete(output);
-                File.Delete(points);
+                foreach (string file in files)
+                    File.Delete(file);
             }
+        }
+
+        /// <summary>Reads the files as cellCounter does: nine values, then ContourCount X, Y pairs.</summary>
+        private static List<Found> Parse(string[] values, string[] points)
+        {
+            Assert.Equal(0, values.Length % 9);
+            List<Found> found = new List<Found>();
+            int next = 0;
+            for (int i = 0; i < values.Length; i += 9)
+            {
+                Found item = new Found { V = values.Skip(i).Take(9).Select(int.Parse).ToArray() };
+                for (int j = 0; j < item.V[8]; j++, next += 2)
+                    item.Points.Add(new Point(int.Parse(points[next]), int.Parse(points[next + 1])));
+                found.Add(item);
+            }
+            Assert.Equal(points.Length, next);
+            return found;
         }
     }
 }

@@ -1,12 +1,11 @@
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 
 namespace BusinessFacade.Model
 {
     /// <summary>
     /// An album of the database. The root album has Id -1 and is never stored.
     /// </summary>
-    public class Album : INotifyPropertyChanged
+    public class Album : ModelBase
     {
         #region Private Members
 
@@ -82,21 +81,6 @@ namespace BusinessFacade.Model
                 return _childAlbums;
             }
             set { _childAlbums = value; }
-        }
-
-        #endregion
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
 
         #endregion

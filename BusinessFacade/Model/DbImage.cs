@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Windows.Media.Imaging;
 
@@ -8,7 +7,7 @@ namespace BusinessFacade.Model
     /// <summary>
     /// An image record of the database; the file itself stays where Source points.
     /// </summary>
-    public class DbImage : INotifyPropertyChanged
+    public class DbImage : ModelBase
     {
         #region Private Members
 
@@ -69,21 +68,6 @@ namespace BusinessFacade.Model
         public BitmapImage Image
         {
             get { return new BitmapImage(new Uri(Source)); }
-        }
-
-        #endregion
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
 
         #endregion

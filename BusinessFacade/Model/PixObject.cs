@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -12,7 +11,7 @@ namespace BusinessFacade.Model
     /// One object (cell) found by an analysis. Contour and Location are in image pixels; the shape
     /// drawn on DrawingCanvas is scaled to the size ImageControl shows.
     /// </summary>
-    public class PixObject : INotifyPropertyChanged
+    public class PixObject : ModelBase
     {
         #region Private Members
 
@@ -156,21 +155,6 @@ namespace BusinessFacade.Model
                 points.Add(new Point(point.X * widthScaleFactor, point.Y * heightScaleFactor));
             }
             _shape.Points = points;
-        }
-
-        #endregion
-
-        #region INotifyPropertyChanged
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
 
         #endregion

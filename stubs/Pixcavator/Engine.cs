@@ -7,9 +7,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 
 namespace Pixcavator
 {
@@ -90,13 +91,34 @@ namespace Pixcavator
         public static List<DetectedObject> Analyse(byte[] gray, int width, int height, int area, int contrast,
             int roundness, int saliency)
         {
-            List<DetectedObject> objects = FindObjects(gray, width, height, DarkDim, area, contrast, saliency);
-
             byte[] inverted = new byte[gray.Length];
             for (int i = 0; i < gray.Length; i++)
                 inverted[i] = (byte)(255 - gray[i]);
-            objects.AddRange(FindObjects(inverted, width, height, LightDim, area, contrast, saliency));
 
+            // The light objects are found on a second thread while this one finds the dark ones.
+            // It is a background thread, so an aborted analysis does not keep the program alive.
+            List<DetectedObject> light = null;
+            Exception failure = null;
+            Thread worker = new Thread(() =>
+            {
+                try
+                {
+                    light = FindObjects(inverted, width, height, LightDim, area, contrast, saliency);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+            });
+            worker.IsBackground = true;
+            worker.Start();
+
+            List<DetectedObject> objects = FindObjects(gray, width, height, DarkDim, area, contrast, saliency);
+            worker.Join();
+            if (failure != null)
+                throw new InvalidOperationException("The light objects could not be found.", failure);
+
+            objects.AddRange(light);
             objects.Sort(CompareBySaliency);
             return objects;
         }
@@ -159,10 +181,13 @@ namespace Pixcavator
             if (levels.Length != n)
                 throw new ArgumentException("The image holds width x height levels.", "levels");
 
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             int[] order = SortByLevel(levels);
-            Console.WriteLine("sort " + sw.ElapsedMilliseconds);
-            UnionFind regions = new UnionFind(levels);
+            int outside = n;
+            int[] parent = new int[n + 1];
+            for (int i = 0; i < n; i++)
+                parent[i] = -1;
+            parent[outside] = outside;
+            Region[] regions = new Region[n + 1];
             List<DetectedObject> objects = new List<DetectedObject>();
             List<int> starts = new List<int>();
             int[] roots = new int[5];
@@ -171,65 +196,83 @@ namespace Pixcavator
             {
                 int p = order[k];
                 int level = levels[p];
-                int x = p % width;
                 int y = p / width;
+                int x = p - y * width;
 
-                // The distinct regions among the neighbours already added, and the outside.
+                // The regions of the neighbours already added, and the outside on the border.
                 int count = 0;
-                if (x > 0 && regions.IsAdded(p - 1))
-                    count = AddDistinct(roots, count, regions.Find(p - 1));
-                if (x < width - 1 && regions.IsAdded(p + 1))
-                    count = AddDistinct(roots, count, regions.Find(p + 1));
-                if (y > 0 && regions.IsAdded(p - width))
-                    count = AddDistinct(roots, count, regions.Find(p - width));
-                if (y < height - 1 && regions.IsAdded(p + width))
-                    count = AddDistinct(roots, count, regions.Find(p + width));
+                if (x > 0 && parent[p - 1] >= 0)
+                    roots[count++] = Find(parent, p - 1);
+                if (x < width - 1 && parent[p + 1] >= 0)
+                    roots[count++] = Find(parent, p + 1);
+                if (y > 0 && parent[p - width] >= 0)
+                    roots[count++] = Find(parent, p - width);
+                if (y < height - 1 && parent[p + width] >= 0)
+                    roots[count++] = Find(parent, p + width);
                 if (x == 0 || y == 0 || x == width - 1 || y == height - 1)
-                    count = AddDistinct(roots, count, regions.Outside);
+                    roots[count++] = outside;
 
                 if (count == 0)
                 {
-                    regions.Create(p);
+                    // A new region; nothing of it lies below its own level.
+                    parent[p] = p;
+                    ref Region created = ref regions[p];
+                    created.Area = 1;
+                    created.Sum = level;
+                    created.First = p;
+                    created.SnapshotLevel = level;
+                    created.SnapshotArea = 0;
+                    created.SnapshotSum = 0;
+                    created.SnapshotFirst = p;
                     continue;
                 }
 
                 int oldest = roots[0];
                 for (int i = 1; i < count; i++)
                 {
-                    if (regions.IsOlder(roots[i], oldest))
-                        oldest = roots[i];
+                    int root = roots[i];
+                    if (oldest != outside && (root == outside || levels[root] < levels[oldest] ||
+                        (levels[root] == levels[oldest] && root < oldest)))
+                        oldest = root;
                 }
 
+                if (oldest == outside)
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        int root = roots[i];
+                        if (root != outside && parent[root] == root)
+                        {
+                            Die(regions, levels, root, level, dim, area, contrast, saliency, objects, starts);
+                            parent[root] = outside;
+                        }
+                    }
+                    parent[p] = outside;
+                    continue;
+                }
+
+                ref Region survivor = ref regions[oldest];
+                Snapshot(ref survivor, level);
                 for (int i = 0; i < count; i++)
                 {
                     int root = roots[i];
-                    if (root == oldest)
+                    // A root met twice is merged already (its parent is no longer itself).
+                    if (root == oldest || parent[root] != root)
                         continue;
-
-                    // The younger region dies here, as it was before this level.
-                    regions.Snapshot(root, level);
-                    int birth = levels[root];
-                    int objectArea = regions.SnapshotArea(root);
-                    long objectSaliency = (long)objectArea * (level - birth);
-                    if (level > birth && objectArea >= area && level - birth >= contrast && objectSaliency >= saliency)
-                    {
-                        DetectedObject item = new DetectedObject();
-                        item.Birth = birth;
-                        item.Dim = dim;
-                        item.Frame = 0;
-                        item.Integral = objectArea;
-                        item.TotalIntegral = (int)((long)objectArea * level - regions.SnapshotSum(root));
-                        item.Death = level;
-                        item.Curvature = 0;
-                        objects.Add(item);
-                        starts.Add(regions.SnapshotFirst(root));
-                    }
-                    regions.Merge(root, oldest, level);
+                    Die(regions, levels, root, level, dim, area, contrast, saliency, objects, starts);
+                    parent[root] = oldest;
+                    survivor.Area += regions[root].Area;
+                    survivor.Sum += regions[root].Sum;
+                    if (regions[root].First < survivor.First)
+                        survivor.First = regions[root].First;
                 }
-                regions.Add(p, oldest);
+                parent[p] = oldest;
+                survivor.Area++;
+                survivor.Sum += level;
+                if (p < survivor.First)
+                    survivor.First = p;
             }
 
-            Console.WriteLine("loop " + sw.ElapsedMilliseconds);
             // Contours only for the objects kept.
             for (int i = 0; i < objects.Count; i++)
             {
@@ -238,7 +281,6 @@ namespace Pixcavator
                 item.ContourCount = item.Contour.Length;
                 item.Length = item.Contour.Length;
             }
-            Console.WriteLine("trace " + sw.ElapsedMilliseconds);
             return objects;
         }
 
@@ -249,25 +291,25 @@ namespace Pixcavator
         /// </summary>
         public static void WriteResults(IEnumerable<DetectedObject> objects, string outputFile, string outputPointsFile)
         {
-            using (StreamWriter values = new StreamWriter(outputFile, false))
-            using (StreamWriter points = new StreamWriter(outputPointsFile, false))
+            using (LineWriter values = new LineWriter(outputFile))
+            using (LineWriter points = new LineWriter(outputPointsFile))
             {
                 foreach (DetectedObject item in objects)
                 {
-                    WriteInt(values, item.Birth);
-                    WriteInt(values, item.Dim);
-                    WriteInt(values, item.Frame);
-                    WriteInt(values, item.Integral);
-                    WriteInt(values, item.Length);
-                    WriteInt(values, item.TotalIntegral);
-                    WriteInt(values, item.Death);
-                    WriteInt(values, item.Curvature);
-                    WriteInt(values, item.ContourCount);
+                    values.Write(item.Birth);
+                    values.Write(item.Dim);
+                    values.Write(item.Frame);
+                    values.Write(item.Integral);
+                    values.Write(item.Length);
+                    values.Write(item.TotalIntegral);
+                    values.Write(item.Death);
+                    values.Write(item.Curvature);
+                    values.Write(item.ContourCount);
 
                     for (int i = 0; i < item.ContourCount; i++)
                     {
-                        WriteInt(points, item.Contour[i].X);
-                        WriteInt(points, item.Contour[i].Y);
+                        points.Write(item.Contour[i].X);
+                        points.Write(item.Contour[i].Y);
                     }
                 }
             }
@@ -277,9 +319,63 @@ namespace Pixcavator
 
         #region Private helpers
 
-        private static void WriteInt(StreamWriter writer, int value)
+        /// <summary>
+        /// Writes one integer a line, formatted by hand: contours of large images make millions
+        /// of lines.
+        /// </summary>
+        private sealed class LineWriter : IDisposable
         {
-            writer.WriteLine(value.ToString(CultureInfo.InvariantCulture));
+            private readonly StreamWriter _writer;
+            private readonly string _newLine;
+            private readonly char[] _buffer = new char[1 << 16];
+            private int _count;
+
+            public LineWriter(string path)
+            {
+                _writer = new StreamWriter(path, false, new UTF8Encoding(false), 1 << 16);
+                _newLine = _writer.NewLine;
+            }
+
+            public void Write(int value)
+            {
+                if (_count > _buffer.Length - 32)
+                    Flush();
+
+                // The digits, written backwards after the sign, then turned round.
+                long rest = value;
+                if (rest < 0)
+                {
+                    _buffer[_count++] = '-';
+                    rest = -rest;
+                }
+                int first = _count;
+                do
+                {
+                    _buffer[_count++] = (char)('0' + rest % 10);
+                    rest /= 10;
+                } while (rest != 0);
+                for (int i = first, j = _count - 1; i < j; i++, j--)
+                {
+                    char digit = _buffer[i];
+                    _buffer[i] = _buffer[j];
+                    _buffer[j] = digit;
+                }
+
+                for (int i = 0; i < _newLine.Length; i++)
+                    _buffer[_count++] = _newLine[i];
+            }
+
+            public void Dispose()
+            {
+                Flush();
+                _writer.Dispose();
+            }
+
+            private void Flush()
+            {
+                _writer.Write(_buffer, 0, _count);
+                _count = 0;
+            }
         }
 
         /// <summary>Most salient first; ties: dark first, then by Birth, then top-left first.</summary>
@@ -295,17 +391,6 @@ namespace Pixcavator
             if (result == 0)
                 result = a.Contour[0].X.CompareTo(b.Contour[0].X);
             return result;
-        }
-
-        private static int AddDistinct(int[] roots, int count, int root)
-        {
-            for (int i = 0; i < count; i++)
-            {
-                if (roots[i] == root)
-                    return count;
-            }
-            roots[count] = root;
-            return count + 1;
         }
 
         /// <summary>
@@ -395,146 +480,72 @@ namespace Pixcavator
         #region Union-find
 
         /// <summary>
-        /// The regions of the pixels added so far. A region's root is its first pixel (its birth
-        /// pixel), because the older region always absorbs the younger. Index n stands for the
-        /// outside of the image. Each region keeps its area, sum of levels and first pixel in
-        /// row-major order, and a snapshot of them as they were before the current level.
+        /// A region's data, kept in one array indexed by its root. The root is the region's first
+        /// pixel (its birth pixel), because the older region always absorbs the younger; index n
+        /// stands for the outside of the image. The snapshot is the region as it was before the
+        /// level being added (SnapshotLevel).
         /// </summary>
-        private sealed class UnionFind
+        private struct Region
         {
-            /// <summary>A root's data, kept together so that one memory read brings all of it.</summary>
-            private struct Region
-            {
-                public long Sum;
-                public long SnapshotSum;
-                public int Area;
-                public int First;
-                public int SnapshotArea;
-                public int SnapshotFirst;
-                public int SnapshotLevel;
-            }
+            public long Sum;
+            public long SnapshotSum;
+            public int Area;
+            public int First;
+            public int SnapshotArea;
+            public int SnapshotFirst;
+            public int SnapshotLevel;
+        }
 
-            private readonly byte[] _levels;
-            private readonly int[] _parent;
-            private readonly Region[] _regions;
-            private readonly int _outside;
-
-            public UnionFind(byte[] levels)
+        /// <summary>The root of p's region; each node passed is linked to its grandparent.</summary>
+        private static int Find(int[] parent, int p)
+        {
+            int next = parent[p];
+            while (next != p)
             {
-                int n = levels.Length;
-                _levels = levels;
-                _outside = n;
-                _parent = new int[n + 1];
-                for (int i = 0; i < n; i++)
-                    _parent[i] = -1;
-                _parent[n] = n;
-                _regions = new Region[n + 1];
+                int grand = parent[next];
+                parent[p] = grand;
+                p = next;
+                next = grand;
             }
+            return p;
+        }
 
-            /// <summary>The region standing for the outside of the image.</summary>
-            public int Outside
-            {
-                get { return _outside; }
-            }
+        /// <summary>Records the region as it is before it changes at this level.</summary>
+        private static void Snapshot(ref Region region, int level)
+        {
+            if (region.SnapshotLevel >= level)
+                return;
+            region.SnapshotLevel = level;
+            region.SnapshotArea = region.Area;
+            region.SnapshotSum = region.Sum;
+            region.SnapshotFirst = region.First;
+        }
 
-            public bool IsAdded(int p)
-            {
-                return _parent[p] != -1;
-            }
+        /// <summary>
+        /// The region of root dies at this level, merging into an older one: it becomes an
+        /// object, as it was before this level, when it passes the thresholds.
+        /// </summary>
+        private static void Die(Region[] regions, byte[] levels, int root, int level, int dim,
+            int area, int contrast, int saliency, List<DetectedObject> objects, List<int> starts)
+        {
+            ref Region region = ref regions[root];
+            Snapshot(ref region, level);
+            int birth = levels[root];
+            int objectArea = region.SnapshotArea;
+            if (level == birth || objectArea < area || level - birth < contrast ||
+                (long)objectArea * (level - birth) < saliency)
+                return;
 
-            public int Find(int p)
-            {
-                int[] parent = _parent;
-                while (parent[p] != p)
-                {
-                    int grand = parent[parent[p]];
-                    parent[p] = grand;
-                    p = grand;
-                }
-                return p;
-            }
-
-            /// <summary>True when root a was born before root b.</summary>
-            public bool IsOlder(int a, int b)
-            {
-                if (a == _outside)
-                    return true;
-                if (b == _outside)
-                    return false;
-                return _levels[a] < _levels[b] || (_levels[a] == _levels[b] && a < b);
-            }
-
-            public void Create(int p)
-            {
-                _parent[p] = p;
-                Region region = new Region();
-                region.Area = 1;
-                region.Sum = _levels[p];
-                region.First = p;
-                // Nothing of it lies below its own level.
-                region.SnapshotLevel = _levels[p];
-                region.SnapshotFirst = p;
-                _regions[p] = region;
-            }
-
-            /// <summary>Records the region as it is before it changes at this level.</summary>
-            public void Snapshot(int root, int level)
-            {
-                if (root != _outside)
-                    Snapshot(ref _regions[root], level);
-            }
-
-            public int SnapshotArea(int root)
-            {
-                return _regions[root].SnapshotArea;
-            }
-
-            public long SnapshotSum(int root)
-            {
-                return _regions[root].SnapshotSum;
-            }
-
-            public int SnapshotFirst(int root)
-            {
-                return _regions[root].SnapshotFirst;
-            }
-
-            /// <summary>Merges the younger root into the older one at this level.</summary>
-            public void Merge(int younger, int older, int level)
-            {
-                _parent[younger] = older;
-                if (older == _outside)
-                    return;
-                Snapshot(ref _regions[older], level);
-                _regions[older].Area += _regions[younger].Area;
-                _regions[older].Sum += _regions[younger].Sum;
-                if (_regions[younger].First < _regions[older].First)
-                    _regions[older].First = _regions[younger].First;
-            }
-
-            /// <summary>Adds pixel p, of the current level, to the region root.</summary>
-            public void Add(int p, int root)
-            {
-                _parent[p] = root;
-                if (root == _outside)
-                    return;
-                int level = _levels[p];
-                Snapshot(ref _regions[root], level);
-                _regions[root].Area++;
-                _regions[root].Sum += level;
-                if (p < _regions[root].First)
-                    _regions[root].First = p;
-            }
-
-            private static void Snapshot(ref Region region, int level)
-            {
-                if (region.SnapshotLevel >= level)
-                    return;
-                region.SnapshotLevel = level;
-                region.SnapshotArea = region.Area;
-                region.SnapshotSum = region.Sum;
-                region.SnapshotFirst = region.First;
-            }
+            DetectedObject item = new DetectedObject();
+            item.Birth = birth;
+            item.Dim = dim;
+            item.Frame = 0;
+            item.Integral = objectArea;
+            item.TotalIntegral = (int)((long)objectArea * level - region.SnapshotSum);
+            item.Death = level;
+            item.Curvature = 0;
+            objects.Add(item);
+            starts.Add(region.SnapshotFirst);
         }
 
         #endregion
