@@ -9,8 +9,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Text;
-using System.Threading;
 
 namespace Pixcavator
 {
@@ -95,29 +93,8 @@ namespace Pixcavator
             for (int i = 0; i < gray.Length; i++)
                 inverted[i] = (byte)(255 - gray[i]);
 
-            // The light objects are found on a second thread while this one finds the dark ones.
-            // It is a background thread, so an aborted analysis does not keep the program alive.
-            List<DetectedObject> light = null;
-            Exception failure = null;
-            Thread worker = new Thread(() =>
-            {
-                try
-                {
-                    light = FindObjects(inverted, width, height, LightDim, area, contrast, saliency);
-                }
-                catch (Exception e)
-                {
-                    failure = e;
-                }
-            });
-            worker.IsBackground = true;
-            worker.Start();
-
             List<DetectedObject> objects = FindObjects(gray, width, height, DarkDim, area, contrast, saliency);
-            worker.Join();
-            if (failure != null)
-                throw new InvalidOperationException("The light objects could not be found.", failure);
-
+            List<DetectedObject> light = FindObjects(inverted, width, height, LightDim, area, contrast, saliency);
             objects.AddRange(light);
             objects.Sort(CompareBySaliency);
             return objects;
@@ -291,25 +268,25 @@ namespace Pixcavator
         /// </summary>
         public static void WriteResults(IEnumerable<DetectedObject> objects, string outputFile, string outputPointsFile)
         {
-            using (LineWriter values = new LineWriter(outputFile))
-            using (LineWriter points = new LineWriter(outputPointsFile))
+            using (StreamWriter values = new StreamWriter(outputFile))
+            using (StreamWriter points = new StreamWriter(outputPointsFile))
             {
                 foreach (DetectedObject item in objects)
                 {
-                    values.Write(item.Birth);
-                    values.Write(item.Dim);
-                    values.Write(item.Frame);
-                    values.Write(item.Integral);
-                    values.Write(item.Length);
-                    values.Write(item.TotalIntegral);
-                    values.Write(item.Death);
-                    values.Write(item.Curvature);
-                    values.Write(item.ContourCount);
+                    values.WriteLine(item.Birth);
+                    values.WriteLine(item.Dim);
+                    values.WriteLine(item.Frame);
+                    values.WriteLine(item.Integral);
+                    values.WriteLine(item.Length);
+                    values.WriteLine(item.TotalIntegral);
+                    values.WriteLine(item.Death);
+                    values.WriteLine(item.Curvature);
+                    values.WriteLine(item.ContourCount);
 
                     for (int i = 0; i < item.ContourCount; i++)
                     {
-                        points.Write(item.Contour[i].X);
-                        points.Write(item.Contour[i].Y);
+                        points.WriteLine(item.Contour[i].X);
+                        points.WriteLine(item.Contour[i].Y);
                     }
                 }
             }
@@ -318,65 +295,6 @@ namespace Pixcavator
         #endregion
 
         #region Private helpers
-
-        /// <summary>
-        /// Writes one integer a line, formatted by hand: contours of large images make millions
-        /// of lines.
-        /// </summary>
-        private sealed class LineWriter : IDisposable
-        {
-            private readonly StreamWriter _writer;
-            private readonly string _newLine;
-            private readonly char[] _buffer = new char[1 << 16];
-            private int _count;
-
-            public LineWriter(string path)
-            {
-                _writer = new StreamWriter(path, false, new UTF8Encoding(false), 1 << 16);
-                _newLine = _writer.NewLine;
-            }
-
-            public void Write(int value)
-            {
-                if (_count > _buffer.Length - 32)
-                    Flush();
-
-                // The digits, written backwards after the sign, then turned round.
-                long rest = value;
-                if (rest < 0)
-                {
-                    _buffer[_count++] = '-';
-                    rest = -rest;
-                }
-                int first = _count;
-                do
-                {
-                    _buffer[_count++] = (char)('0' + rest % 10);
-                    rest /= 10;
-                } while (rest != 0);
-                for (int i = first, j = _count - 1; i < j; i++, j--)
-                {
-                    char digit = _buffer[i];
-                    _buffer[i] = _buffer[j];
-                    _buffer[j] = digit;
-                }
-
-                for (int i = 0; i < _newLine.Length; i++)
-                    _buffer[_count++] = _newLine[i];
-            }
-
-            public void Dispose()
-            {
-                Flush();
-                _writer.Dispose();
-            }
-
-            private void Flush()
-            {
-                _writer.Write(_buffer, 0, _count);
-                _count = 0;
-            }
-        }
 
         /// <summary>Most salient first; ties: dark first, then by Birth, then top-left first.</summary>
         private static int CompareBySaliency(DetectedObject a, DetectedObject b)
