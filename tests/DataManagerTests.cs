@@ -108,7 +108,7 @@ namespace tests
         public void CreateDatabaseWhereItCannotWrite()
         {
             Assert.Throws<ApplicationException>(() => DataManager.CreateDatabase(Path.Combine(_folder, "missing", "cells.sqlite")));
-            DataManager.OpenDatabase(Path.Combine(_folder, "cells.sqlite"));
+            Assert.Equal("cells", DataManager.GetFileName(true));
         }
 
         [Fact]

@@ -82,8 +82,12 @@ namespace BusinessFacade.DataManager
             SqliteProvider.DatabasePath = path;
         }
 
+        /// <summary>
+        /// Where the file cannot be created, the previous database stays the current one.
+        /// </summary>
         public static void CreateDatabase(string path)
         {
+            string previousPath = SqliteProvider.DatabasePath;
             SqliteProvider.DatabasePath = path;
             try
             {
@@ -91,6 +95,7 @@ namespace BusinessFacade.DataManager
             }
             catch (Exception ex)
             {
+                SqliteProvider.DatabasePath = previousPath;
                 throw new ApplicationException("The database cannot be created.", ex);
             }
         }
