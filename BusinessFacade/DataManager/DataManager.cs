@@ -565,8 +565,8 @@ namespace BusinessFacade.DataManager
             analysis.Contrast = Contrast;
             analysis.Roundness = Roundness;
             analysis.Saliency = saliency;
-            analysis.DarkObjects = values.Count(objectValues => objectValues[2] == 0);
-            analysis.LightObjects = values.Count - analysis.DarkObjects;
+            analysis.DarkObjects = PixcavatorFacade.ndoR;
+            analysis.LightObjects = PixcavatorFacade.nloR;
             analysis.TimeStamp = DateTime.Now;
             SaveAnalysis(analysis, values, contours, null);
         }

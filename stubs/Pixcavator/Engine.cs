@@ -49,28 +49,14 @@ namespace Pixcavator
         #region Public API
 
         /// <summary>
-        /// Analyses the image file and writes its objects to the two output files.
+        /// Finds the dark and light objects of one channel of the image file and writes them to
+        /// the two output files.
         /// </summary>
+        /// <param name="channel">0 red, 1 green, 2 blue.</param>
+        /// <param name="roundness">Accepted and ignored: roundness is not computed (0 means no filter).</param>
         /// <returns>The objects written, most salient first.</returns>
         public static List<DetectedObject> Run(string inputFile, string outputFile, string outputPointsFile,
             int area, int contrast, int roundness, int saliency, int channel)
-        {
-            List<DetectedObject> objects = Analyse(inputFile, channel, area, contrast, roundness, saliency);
-            WriteResults(objects, outputFile, outputPointsFile);
-            return objects;
-        }
-
-        /// <summary>
-        /// Finds the dark and light objects of one channel of the image file.
-        /// </summary>
-        /// <param name="channel">0 red, 1 green, 2 blue.</param>
-        /// <param name="area">The least area (pixels) of an object.</param>
-        /// <param name="contrast">The least contrast (Death - Birth) of an object.</param>
-        /// <param name="roundness">Accepted and ignored: roundness is not computed (0 means no filter).</param>
-        /// <param name="saliency">The least area x contrast of an object.</param>
-        /// <returns>The objects kept, most salient first.</returns>
-        public static List<DetectedObject> Analyse(string inputFile, int channel, int area, int contrast,
-            int roundness, int saliency)
         {
             int width;
             int height;
@@ -79,32 +65,26 @@ namespace Pixcavator
             {
                 gray = ReadChannel(bitmap, channel, out width, out height);
             }
-            return Analyse(gray, width, height, area, contrast, roundness, saliency);
-        }
-
-        /// <summary>
-        /// Finds the dark and light objects of a gray image (row-major, width x height).
-        /// </summary>
-        /// <returns>The objects kept, most salient first.</returns>
-        public static List<DetectedObject> Analyse(byte[] gray, int width, int height, int area, int contrast,
-            int roundness, int saliency)
-        {
             byte[] inverted = new byte[gray.Length];
             for (int i = 0; i < gray.Length; i++)
                 inverted[i] = (byte)(255 - gray[i]);
 
             List<DetectedObject> objects = FindObjects(gray, width, height, DarkDim, area, contrast, saliency);
-            List<DetectedObject> light = FindObjects(inverted, width, height, LightDim, area, contrast, saliency);
-            objects.AddRange(light);
+            objects.AddRange(FindObjects(inverted, width, height, LightDim, area, contrast, saliency));
             objects.Sort(CompareBySaliency);
+            WriteResults(objects, outputFile, outputPointsFile);
             return objects;
         }
+
+        #endregion
+
+        #region Private helpers
 
         /// <summary>
         /// Reads one channel of a bitmap as gray levels, row-major.
         /// </summary>
         /// <param name="channel">0 red, 1 green, 2 blue.</param>
-        public static byte[] ReadChannel(Bitmap bitmap, int channel, out int width, out int height)
+        private static byte[] ReadChannel(Bitmap bitmap, int channel, out int width, out int height)
         {
             if (channel < 0 || channel > 2)
                 throw new ArgumentOutOfRangeException("channel", channel, "The channel is 0 (red), 1 (green) or 2 (blue).");
@@ -151,7 +131,7 @@ namespace Pixcavator
         /// Call it on the inverted gray for the light objects.
         /// </summary>
         /// <returns>The objects kept, in the order they died.</returns>
-        public static List<DetectedObject> FindObjects(byte[] levels, int width, int height, int dim,
+        private static List<DetectedObject> FindObjects(byte[] levels, int width, int height, int dim,
             int area, int contrast, int saliency)
         {
             int n = width * height;
@@ -266,7 +246,7 @@ namespace Pixcavator
         /// TotalIntegral, Death, Curvature, ContourCount) and its ContourCount points, X then Y
         /// on separate lines, to outputPointsFile.
         /// </summary>
-        public static void WriteResults(IEnumerable<DetectedObject> objects, string outputFile, string outputPointsFile)
+        private static void WriteResults(IEnumerable<DetectedObject> objects, string outputFile, string outputPointsFile)
         {
             using (StreamWriter values = new StreamWriter(outputFile))
             using (StreamWriter points = new StreamWriter(outputPointsFile))
@@ -291,10 +271,6 @@ namespace Pixcavator
                 }
             }
         }
-
-        #endregion
-
-        #region Private helpers
 
         /// <summary>Most salient first; ties: dark first, then by Birth, then top-left first.</summary>
         private static int CompareBySaliency(DetectedObject a, DetectedObject b)
