@@ -93,12 +93,15 @@ namespace tests
         }
 
         [Fact]
-        public void AnalysisSettingsRoundTrip()
+        public void AnalysisSettingsRoundTripWithoutDatabase()
         {
+            SqliteProvider.DatabasePath = null;
+            SqliteProvider.SetSetting("HistogramSensitivity", null);
             Assert.Equal(1000, DataManager.MaxObjectsForAnalysis);
             DataManager.SaveAnalysisSettings(250);
             DataManager.SaveAnalysisSettings(300);
             Assert.Equal(300, DataManager.MaxObjectsForAnalysis);
+            SqliteProvider.SetSetting("HistogramSensitivity", null);
         }
 
         [Fact]

@@ -97,11 +97,20 @@ namespace tests
             Assert.False(File.Exists(other));
             Assert.False(DataManager.ValidateDatabase());
             Assert.Null(DataManager.GetFileName(true));
-
-            File.WriteAllText(other, string.Empty);
-            DataManager.OpenDatabase(other);
-            Assert.False(DataManager.ValidateDatabase());
             DataManager.OpenDatabase(path);
+        }
+
+        [Theory]
+        [InlineData("not a database")]
+        [InlineData("")]
+        public void OpenFileThatIsNotCellAnalystDatabase(string content)
+        {
+            string path = Path.Combine(_folder, "other.sqlite");
+            File.WriteAllText(path, content);
+            DataManager.OpenDatabase(path);
+            Assert.False(DataManager.ValidateDatabase());
+            Assert.Empty(DataManager.GetAlbumCollection(_root));
+            DataManager.OpenDatabase(Path.Combine(_folder, "cells.sqlite"));
         }
 
         [Fact]

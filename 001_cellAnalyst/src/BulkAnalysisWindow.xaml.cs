@@ -124,6 +124,8 @@ namespace cellAnalyst
         {
             _selectedAlbum = ParentAlbum;
             PopulateComboBox();
+            // Only OK hands an album back; Cancel and closing the window leave it null.
+            _selectedAlbum = null;
 
             // Blocks until a handler calls Close; the outputs are read only afterwards.
             this.ShowDialog();

@@ -60,8 +60,6 @@ namespace cellAnalyst
 			toolTip.Content = folderBrowserDialog.SelectedPath;
 			toolTip.IsEnabled = true;
 			this.PathTextBox.ToolTip = toolTip;
-
-			this._folder = folderBrowserDialog.SelectedPath;
 		}
 		public string GetFolder(ref Album ParentAlbum, out bool processSubfolders)
 		{
@@ -89,6 +87,7 @@ namespace cellAnalyst
 			}
 
 			this._selectedAlbum = (Album)((ComboBoxItem)this.ParentAlbumComboBox.SelectedItem).Tag;
+			this._folder = this.PathTextBox.Text;
 
 			this.Close();
 		}

@@ -11,6 +11,7 @@ using System.Threading;
 using BusinessFacade.Provider;
 using System.Windows.Media;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Input;
 
 
@@ -738,16 +739,16 @@ namespace cellAnalyst
                 _isDragging = true;
                 // The selected images are dragged as one collection. The Drop handler looks for
                 // them under the ObservableCollection<object> format.
-                DragDrop.DoDragDrop(ImagesListBox, ImagesListBox.SelectedItems, DragDropEffects.Move);
+                DragDrop.DoDragDrop(ImagesListBox, new ObservableCollection<object>(ImagesListBox.SelectedItems.Cast<object>()), DragDropEffects.Move);
             }
         }
 
         /// <summary>
-        /// Only album drags show the Move cursor over the tree.
+        /// Only album and image drags show the Move cursor over the tree.
         /// </summary>
         private void AlbumTree_DragOver(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(typeof(Album)))
+            if (e.Data.GetDataPresent(typeof(Album)) || e.Data.GetDataPresent(typeof(ObservableCollection<object>)))
             {
                 e.Effects = DragDropEffects.Move;
             }

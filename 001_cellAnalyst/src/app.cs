@@ -23,6 +23,8 @@ namespace cellAnalyst
 			{
 				System.Threading.Thread.Sleep(5000-(int)timeDifference.TotalMilliseconds);
 			}
+			// The splash, created first, is the main window until here.
+			this.MainWindow=mainWindow;
 			splashscreenWindow.Close();
 			mainWindow.Show();
 		}

@@ -61,10 +61,20 @@ namespace BusinessFacade.DataManager
 
         #region Database
 
+        /// <summary>
+        /// False also where the current file is not an SQLite database.
+        /// </summary>
         public static bool ValidateDatabase()
         {
             string path = SqliteProvider.DatabasePath;
-            return path != null && File.Exists(path) && SqliteProvider.HasSchema();
+            try
+            {
+                return path != null && File.Exists(path) && SqliteProvider.HasSchema();
+            }
+            catch (SqliteException)
+            {
+                return false;
+            }
         }
 
         public static string GetFileName(bool withoutExtension)
@@ -113,6 +123,10 @@ namespace BusinessFacade.DataManager
 
         public static ObservableCollection<Album> GetAlbumCollection(Album rootAlbum)
         {
+            if (!ValidateDatabase())
+            {
+                return new ObservableCollection<Album>();
+            }
             return GetChildAlbums(rootAlbum);
         }
 
@@ -297,14 +311,14 @@ namespace BusinessFacade.DataManager
         {
             get
             {
-                object value = SqliteProvider.Scalar("SELECT Value FROM Settings WHERE Name = $0", HistogramSensitivitySetting);
+                object value = SqliteProvider.GetSetting(HistogramSensitivitySetting);
                 return value == null ? 1000 : Convert.ToInt32(value);
             }
         }
 
         public static void SaveAnalysisSettings(int histogramSensitivity)
         {
-            SqliteProvider.Execute("INSERT OR REPLACE INTO Settings (Name, Value) VALUES ($0, $1)", HistogramSensitivitySetting, histogramSensitivity);
+            SqliteProvider.SetSetting(HistogramSensitivitySetting, histogramSensitivity);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ namespace BusinessFacade.Model
     public enum AlbumType
     {
         RegularAlbum,
-        Standard,
+        Standard = RegularAlbum,
         Derived,
         DigitalAlbum
     }

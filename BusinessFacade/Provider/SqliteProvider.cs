@@ -27,8 +27,7 @@ namespace BusinessFacade.Provider
             "CREATE TABLE IF NOT EXISTS ImageLinks (ImageId INTEGER, AlbumId INTEGER, PRIMARY KEY (ImageId, AlbumId));" +
             "CREATE TABLE IF NOT EXISTS Analyses (Id INTEGER PRIMARY KEY AUTOINCREMENT, ImageId INTEGER, Type INTEGER, Size INTEGER, Contrast INTEGER, Roundness INTEGER, Saliency INTEGER, LightObjects INTEGER, DarkObjects INTEGER, TimeStamp INTEGER);" +
             "CREATE TABLE IF NOT EXISTS Objects (AnalysisId INTEGER, Number INTEGER, Birth INTEGER, Dim INTEGER, Frame INTEGER, Integral INTEGER, Length INTEGER, TotalIntegral INTEGER, Death INTEGER, Curvature INTEGER, ContourCount INTEGER, Contour TEXT);" +
-            "CREATE TABLE IF NOT EXISTS ImageVersions (PreviousImageId INTEGER, NewImageId INTEGER, Time INTEGER, Command INTEGER);" +
-            "CREATE TABLE IF NOT EXISTS Settings (Name TEXT PRIMARY KEY, Value INTEGER);";
+            "CREATE TABLE IF NOT EXISTS ImageVersions (PreviousImageId INTEGER, NewImageId INTEGER, Time INTEGER, Command INTEGER);";
 
         #endregion
 
@@ -39,25 +38,35 @@ namespace BusinessFacade.Provider
         /// </summary>
         public static string DatabasePath
         {
-            get
+            get { return GetSetting(RegistryValueName) as string; }
+            set { SetSetting(RegistryValueName, value); }
+        }
+
+        /// <summary>
+        /// A value kept beside the database path; null where none is stored.
+        /// </summary>
+        public static object GetSetting(string name)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeyName))
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryKeyName))
-                {
-                    return key == null ? null : key.GetValue(RegistryValueName) as string;
-                }
+                return key == null ? null : key.GetValue(name);
             }
-            set
+        }
+
+        /// <summary>
+        /// Stores the value beside the database path; null deletes it.
+        /// </summary>
+        public static void SetSetting(string name, object value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryKeyName))
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryKeyName))
+                if (value == null)
                 {
-                    if (value == null)
-                    {
-                        key.DeleteValue(RegistryValueName, false);
-                    }
-                    else
-                    {
-                        key.SetValue(RegistryValueName, value);
-                    }
+                    key.DeleteValue(name, false);
+                }
+                else
+                {
+                    key.SetValue(name, value);
                 }
             }
         }

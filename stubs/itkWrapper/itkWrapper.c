@@ -99,8 +99,11 @@ int FFTImageFilter(char **argv)
         return 1;
     width = MagickGetImageWidth(wand);
     height = MagickGetImageHeight(wand);
-    /* The transform pads to an even square; the magnitude is the first of its images. */
-    ok = MagickForwardFourierTransformImage(wand, MagickTrue);
+    /* Normalised forward, the centre is the mean gray. The transform pads to an even square;
+       the magnitude is the first of its images. */
+    ok = MagickSetImageArtifact(wand, "fourier:normalize", "forward");
+    if (ok != MagickFalse)
+        ok = MagickForwardFourierTransformImage(wand, MagickTrue);
     if (ok != MagickFalse)
         ok = MagickSetIteratorIndex(wand, 0);
     if (ok != MagickFalse &&
