@@ -110,6 +110,10 @@ namespace tests
             DataManager.OpenDatabase(path);
             Assert.False(DataManager.ValidateDatabase());
             Assert.Empty(DataManager.GetAlbumCollection(_root));
+            Assert.Empty(DataManager.GetImages(_root));
+            Assert.Empty(DataManager.GetImages(null, true));
+            SqliteProvider.DatabasePath = null;
+            Assert.Empty(DataManager.GetImages(null, true));
             DataManager.OpenDatabase(Path.Combine(_folder, "cells.sqlite"));
         }
 

@@ -185,6 +185,10 @@ namespace BusinessFacade.DataManager
 
         public static ObservableCollection<DbImage> GetImages(Album album)
         {
+            if (!ValidateDatabase())
+            {
+                return new ObservableCollection<DbImage>();
+            }
             Album parentAlbum = album ?? RootAlbum();
             return new ObservableCollection<DbImage>(SqliteProvider.Query(
                 "SELECT " + ImageColumns + " FROM Images WHERE AlbumId = $0 UNION " +
@@ -201,6 +205,10 @@ namespace BusinessFacade.DataManager
             if (!filtered)
             {
                 return GetImages(album);
+            }
+            if (!ValidateDatabase())
+            {
+                return new ObservableCollection<DbImage>();
             }
             if (album != null && album.Type == AlbumType.Derived && !string.IsNullOrEmpty(album.SQLQuery))
             {
