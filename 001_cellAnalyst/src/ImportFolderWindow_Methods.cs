@@ -80,7 +80,8 @@ namespace cellAnalyst
 				return;
 			}
 
-			if (this.PathTextBox.Text == string.Empty)
+			// A typed path must name an existing folder, or counting its files fails.
+			if (!System.IO.Directory.Exists(this.PathTextBox.Text))
 			{
 				MessageBox.Show("Please select a folder to import.", "Select Folder");
 				return;

@@ -406,6 +406,12 @@ namespace cellAnalyst
         private void EditAlbumAfterAdding(Album NewAlbum)
         {
             TreeViewItem selectedItem = GetItemFromAlbum(NewAlbum, null);
+            // Without a container the new album cannot be selected, and the rename would act on
+            // the selected album instead, so it is left to the user.
+            if (selectedItem == null)
+            {
+                return;
+            }
             selectedItem.IsSelected = true;
             NewAlbum.IsInEditMode = true;
         }
@@ -518,16 +524,16 @@ namespace cellAnalyst
             {
                 return;
             }
-            // The album is removed from the collection that holds it. A null ParentAlbum means it
-            // is a top-level entry in Albums.
+            // The album is removed from the collection that holds it. A null or root ParentAlbum
+            // means it is a top-level entry among the root node's children.
             BusinessFacade.DataManager.DataManager.DeleteAlbum(SelectedAlbum);
-            if (SelectedAlbum.ParentAlbum != null)
+            if (SelectedAlbum.ParentAlbum != null && SelectedAlbum.ParentAlbum.Id != -1)
             {
                 SelectedAlbum.ParentAlbum.ChildAlbums.Remove(SelectedAlbum);
             }
             else
             {
-                Albums.Remove(SelectedAlbum);
+                rootNode.ChildAlbums.Remove(SelectedAlbum);
             }
         }
         #endregion
@@ -662,18 +668,22 @@ namespace cellAnalyst
             if (dlg.ShowDialog() == true)
             {
                 BusinessFacade.DataManager.DataManager.OpenDatabase(dlg.FileName);
+                // Menu state and the tree follow validation of the opened file, not just the
+                // dialog result: a file that is not a database shows no root album, as at start.
+                bool databaseLoaded = BusinessFacade.DataManager.DataManager.ValidateDatabase();
                 string dbName = BusinessFacade.DataManager.DataManager.GetFileName(true);
 
                 rootNode = new Album(-1, dbName, AlbumType.RegularAlbum, null, null);
                 rootNode.ChildAlbums = BusinessFacade.DataManager.DataManager.GetAlbumCollection(rootNode);
                 Albums = new ObservableCollection<Album>();
-                Albums.Add(rootNode);
+                if (databaseLoaded)
+                {
+                    Albums.Add(rootNode);
+                }
                 // Albums is replaced with a new instance after the XAML has loaded. The x:Static
                 // binding still holds the old instance, so ItemsSource is set directly.
                 AlbumTree.ItemsSource = Albums;
                 SetWindowTitle();
-                // Menu state follows validation of the opened file, not just the dialog result.
-                bool databaseLoaded = BusinessFacade.DataManager.DataManager.ValidateDatabase();
                 menuAlbum.IsEnabled = databaseLoaded;
                 menuImage.IsEnabled = databaseLoaded;
                 menuDeleteDatabase.IsEnabled = databaseLoaded;
@@ -725,8 +735,10 @@ namespace cellAnalyst
                 {
                     DragDrop.DoDragDrop(AlbumTree, AlbumTree.SelectedValue, DragDropEffects.Move);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // The drop handler runs inside DoDragDrop, so a failed move ends here.
+                    MessageBox.Show(ex.Message, "Move Album");
                 }
     
             }
@@ -795,6 +807,15 @@ namespace cellAnalyst
                 }
                 if (sourceAlbum != targetAlbum)
                 {
+                    // An album cannot move under itself or one of its descendants, nor can the
+                    // root, which is every album's ancestor.
+                    for (Album ancestor = targetAlbum; ancestor != null; ancestor = ancestor.ParentAlbum)
+                    {
+                        if (ancestor.Id == sourceAlbum.Id)
+                        {
+                            return;
+                        }
+                    }
                     // Dropping an album on itself or on its current parent does nothing.
                     if (sourceAlbum.ParentAlbum == targetAlbum)
                     {
@@ -812,8 +833,8 @@ namespace cellAnalyst
                         targetAlbum.ChildAlbums.Add(child);
                     }
 
-                    // A null previous parent maps to the top-level Albums collection here.
-                    ObservableCollection<Album> PAlbum = sourceAlbum.OldParentAlbum == null ? Albums : sourceAlbum.OldParentAlbum.ChildAlbums;
+                    // A null or root previous parent maps to the root's children.
+                    ObservableCollection<Album> PAlbum = sourceAlbum.OldParentAlbum == null || sourceAlbum.OldParentAlbum.Id == -1 ? rootNode.ChildAlbums : sourceAlbum.OldParentAlbum.ChildAlbums;
                     PAlbum.Clear();
                     foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(sourceAlbum.OldParentAlbum))
                     {
@@ -824,19 +845,19 @@ namespace cellAnalyst
             if (e.Data.GetDataPresent(typeof(ObservableCollection<object>)))
             {
                 ObservableCollection<object> SelectedListOfImages = (ObservableCollection<object>)e.Data.GetData(typeof(ObservableCollection<object>));
-                // The drop target album is taken from the TextBlock under the pointer.
-                Album targetAlbum = (Album)((TextBlock)e.OriginalSource).DataContext;
+                // The drop target album is the one bound to the element under the pointer.
+                Album targetAlbum = GetItemAtLocation(MouseUtilities.GetMousePosition(AlbumTree));
                 if (targetAlbum == null)
                 {
                     return;
                 }
                 foreach (DbImage image in SelectedListOfImages)
                 {                    
-                    // An image already in the target album ends the drop here. Images earlier in
-                    // the selection stay updated, and the list is not reloaded.
+                    // An image already in the target album is skipped; the others move, and the
+                    // list is reloaded.
                     if (image.ParentAlbum == targetAlbum)
                     {
-                        return;
+                        continue;
                     }
                     image.OldParentAlbum = image.ParentAlbum;
                     image.ParentAlbum = targetAlbum;
@@ -1033,6 +1054,11 @@ namespace cellAnalyst
             Album SelectedAlbum = (Album)AlbumTree.SelectedValue;
             if (SelectedAlbum == null)
             {
+                return;
+            }
+            if (SelectedAlbum.Id == -1)
+            {
+                MessageBox.Show("Root album cannot be renamed.", "Rename Album");
                 return;
             }
 

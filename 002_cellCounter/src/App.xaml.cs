@@ -20,14 +20,15 @@ namespace cellCounter
         {
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\cellCounter");
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\cellCounter"))
+                {
+                    if (key == null)
+                        return;
 
-                if (key == null)
-                    return;
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
 
-                System.IO.FileInfo fileInfo = new System.IO.FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-
-                key.SetValue("Path", fileInfo.DirectoryName + "\\cellCounter.exe");
+                    key.SetValue("Path", fileInfo.DirectoryName + "\\cellCounter.exe");
+                }
             }
             catch
             {

@@ -211,10 +211,11 @@ namespace cellCounter
             openFileDlg.DefaultExt = ".tif";
             openFileDlg.Filter = "All Image Files|*.tif;*.tiff;*.bmp;*.png;*.jpg;*.jpeg;*.gif;*.stk";
             bool? result = openFileDlg.ShowDialog();
-            _analysisSaveStatus = AnalysisSaveStatus.NotRequired;
 
+            // A cancelled dialog keeps the status of the analysis on screen.
             if (result == true)
             {
+                _analysisSaveStatus = AnalysisSaveStatus.NotRequired;
                 OpenImage(openFileDlg.FileName);
                 _initialImage = null;
             }
@@ -635,10 +636,10 @@ namespace cellCounter
             PixcavatorFacade.inputFile = inputFile;
             PixcavatorFacade.outputFile = outputFile;
             PixcavatorFacade.outputPointsFile = outputPointsFile;
-            // Parse throws if the box holds a fraction, for example after OnCommonTextChanged
-            // accepted "1.5".
-            PixcavatorFacade.area = Int32.Parse(txtArea.Text);
-            PixcavatorFacade.contrast = Int32.Parse(txtContrast.Text);
+            // The boxes are read as OnCommonTextChanged reads them, so a fraction such as "1.5"
+            // is rounded to a whole value.
+            PixcavatorFacade.area = Convert.ToInt32(double.Parse(txtArea.Text));
+            PixcavatorFacade.contrast = Convert.ToInt32(double.Parse(txtContrast.Text));
             PixcavatorFacade.roundness = 0;
             // channel is fixed at 2 and roundness at 0.
             PixcavatorFacade.saliency = (DefaultSaliencyRadioButton.IsChecked.Value == true ? _defaultSalience : 0);
@@ -836,9 +837,12 @@ namespace cellCounter
             sr.Close();
             srPoints.Close();
 
-            // Erase the temporary output files.
+            // Erase the temporary output files, and the input file where one was written for a
+            // modified image or a region.
             File.Delete(PixcavatorFacade.outputFile);
             File.Delete(PixcavatorFacade.outputPointsFile);
+            if (PixcavatorFacade.inputFile != _imagePath)
+                File.Delete(PixcavatorFacade.inputFile);
 
             SetResultLabelText(PixcavatorFacade.ndoR + PixcavatorFacade.nloR, PixcavatorFacade.ndoR, PixcavatorFacade.nloR);
             ClearRegionButton.IsEnabled = true;
@@ -850,8 +854,8 @@ namespace cellCounter
                 _analysis = new Analysis();
                 _analysis.Type = _analysisType;
                 _analysis.ImageId = _initialImage.Id;
-                _analysis.Size = Int32.Parse(txtArea.Text);
-                _analysis.Contrast = Int32.Parse(txtContrast.Text);
+                _analysis.Size = PixcavatorFacade.area;
+                _analysis.Contrast = PixcavatorFacade.contrast;
                 _analysis.Roundness = 0;
                 _analysis.Saliency = PixcavatorFacade.saliency;
                 _analysis.LightObjects = PixcavatorFacade.nloR;

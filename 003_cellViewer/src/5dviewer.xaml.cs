@@ -52,13 +52,14 @@ namespace cellViewer
         ObservableCollection<ImageVersion> _history;
 
         /// <summary>
-        /// These four carry state from OnApplyFilterClick to UpdateUiCallback. The modal progress
-        /// window keeps a second filter from starting before they are consumed.
+        /// These five carry state from OnApplyFilterClick and Callback to UpdateUiCallback. The
+        /// modal progress window keeps a second filter from starting before they are consumed.
         /// </summary>
         private string outputFileName;
         private int imageIndex;
         private CommandType commandType;
         private ProgressWindow progressWnd;
+        private Exception filterError;
 
         private delegate void ItkLibraryMethodDelegate();
         private delegate void UpdateUi();
@@ -142,6 +143,8 @@ namespace cellViewer
             {
                 StkLoader.StkLoader stk = new StkLoader.StkLoader(bounds[0]);
                 _stack = stk.Open();
+                // An STK file is a TIFF, so a single plane is saved as one.
+                _containerFormat = new TiffBitmapEncoder().CodecInfo.ContainerFormat;
             }
 
             RefreshImages();
@@ -503,10 +506,11 @@ namespace cellViewer
             // The filter methods take no parameters and read this static property, so it must be
             // set before the invoke.
             FilterFacade.Arguments = args;
-            // BeginInvoke runs the filter on a thread-pool thread, and Callback runs there too.
-            // ShowDialog blocks here until UpdateUiCallback closes the window. progressWnd is
-            // assigned before ShowDialog pumps the dispatcher, so the queued callback sees it.
-            filter.BeginInvoke(new AsyncCallback(Callback), null);
+            // BeginInvoke runs the filter on a thread-pool thread, and Callback runs there too; the
+            // filter is handed on for its EndInvoke. ShowDialog blocks here until UpdateUiCallback
+            // closes the window. progressWnd is assigned before ShowDialog pumps the dispatcher,
+            // so the queued callback sees it.
+            filter.BeginInvoke(new AsyncCallback(Callback), filter);
 
             progressWnd = new ProgressWindow();
             progressWnd.Owner = this;
@@ -517,8 +521,17 @@ namespace cellViewer
         {
             progressWnd.Close();
 
+            // A filter that failed leaves the frame as it was.
+            if (filterError != null)
+            {
+                MessageBox.Show(filterError.Message, "Apply Filter", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
             // Only the filtered frame is replaced, read back from the bitmap the filter wrote.
-            _stack[imageIndex] = BitmapFrame.Create(new Uri (outputFileName));
+            // It is loaded whole, so the temporary file can be deleted.
+            _stack[imageIndex] = BitmapFrame.Create(new Uri (outputFileName), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            File.Delete(outputFileName);
 
             LeftImage.Source = _stack[imageIndex];
 
@@ -536,6 +549,19 @@ namespace cellViewer
 
         private void Callback(IAsyncResult ar)
         {
+            // EndInvoke rethrows an error of the filter, which UpdateUiCallback then shows. The
+            // filter's input file is no longer needed either way.
+            filterError = null;
+            try
+            {
+                ((ItkLibraryMethodDelegate)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                filterError = ex;
+            }
+            File.Delete(FilterFacade.Arguments[0]);
+
             // Invoke marshals to the UI thread and blocks the worker until UpdateUiCallback has
             // run.
             this.Dispatcher.Invoke(DispatcherPriority.Normal,

@@ -19,14 +19,15 @@ namespace cellViewer
         {
             try
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\5DViewer");
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\5DViewer"))
+                {
+                    if (key == null)
+                        return;
 
-                if (key == null)
-                    return;
+                    System.IO.FileInfo fileInfo = new System.IO.FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
 
-                System.IO.FileInfo fileInfo = new System.IO.FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-                
-                key.SetValue("Path", fileInfo.DirectoryName + "\\cellViewer.exe");
+                    key.SetValue("Path", fileInfo.DirectoryName + "\\cellViewer.exe");
+                }
             }
             catch
             {
