@@ -131,7 +131,7 @@ namespace cellAnalyst
             this.ShowDialog();
             ParentAlbum = _selectedAlbum;
 
-            processSubfolders = ProcessSubfoldersComboBox.IsChecked.Value;
+            processSubfolders = ProcessSubfoldersCheckBox.IsChecked.Value;
             area = _area;
             contrast = _contrast;
             defaultSaliency = DefaultSaliencyRadioButton.IsChecked.Value;

@@ -28,15 +28,15 @@ namespace cellAnalyst
 		{
 			// Each item shows its full path: a child "B" of "A" reads "A -> B", and its child "C"
 			// reads "A -> B -> C".
-			string val = ((prefix == null) ? string.Empty : (prefix + " -> ")) + parentAlbum.Name;
+			string sPrefix = ((prefix == null) ? string.Empty : (prefix + " -> ")) + parentAlbum.Name;
 			ComboBoxItem item = new ComboBoxItem();
-			item.Content = val;
+			item.Content = sPrefix;
 			item.Tag = parentAlbum;
 			this.ParentAlbumComboBox.Items.Add(item);
 
 			foreach (Album childAlbum in parentAlbum.ChildAlbums)
 			{
-				PopulateChildAlbums(childAlbum, val);
+				PopulateChildAlbums(childAlbum, sPrefix);
 			}
 
 			// match the parent album
@@ -69,7 +69,7 @@ namespace cellAnalyst
 			this.ShowDialog();
 			// After Cancel this is still the album the caller passed in.
 			ParentAlbum = this._selectedAlbum;
-			processSubfolders = this.ProcessSubfoldersComboBox.IsChecked.Value;
+			processSubfolders = this.ProcessSubfoldersCheckBox.IsChecked.Value;
 			return this._folder;
 		}
 		private void OnOKClick(object sender, RoutedEventArgs e)

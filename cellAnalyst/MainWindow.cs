@@ -78,7 +78,7 @@ namespace cellAnalyst
             {
                 return;
             }
-            (sender as Expander).MaxWidth = ImagesListBox.ActualWidth;
+            ex.MaxWidth = ImagesListBox.ActualWidth;
         }
 
         #endregion
@@ -190,18 +190,18 @@ namespace cellAnalyst
                 return;
             }
 
-            ProgressWindow win1 = new ProgressWindow();
-            win1.Owner = this;
-            win1.ImportProgreeBar.Maximum = totalFilesNumber;
-            win1.Header = "Bulk Analysis...";
-            win1.Show();
+            ProgressWindow progressWindow = new ProgressWindow();
+            progressWindow.Owner = this;
+            progressWindow.ImportProgressBar.Maximum = totalFilesNumber;
+            progressWindow.Header = "Bulk Analysis...";
+            progressWindow.Show();
             // The worker thread reads the static DataManager fields set below, so all of them must
             // be assigned before Th.Start.
             Thread Th = new Thread(DataManager.BulkAnalysis);
-            win1.WorkerThread = Th;
+            progressWindow.WorkerThread = Th;
             // These delegates are called from the worker thread.
-            DataManager.advancePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(win1.AdvanceProgressBarPosition);
-            DataManager.initializePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(win1.InitializeProgressBar);
+            DataManager.advancePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(progressWindow.AdvanceProgressBarPosition);
+            DataManager.initializePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(progressWindow.InitializeProgressBar);
             DataManager.ParentAlbum = SelectedAlbum;
             DataManager.ProcessSubfolders = processSubfolders;
             DataManager.Area = area;
@@ -351,7 +351,7 @@ namespace cellAnalyst
         }
         #endregion    
 
-        #region Alum methods
+        #region Album methods
         /// <summary>
         /// Creates a child under the selected album and then opens the new tree node for renaming.
         /// </summary>
@@ -374,17 +374,17 @@ namespace cellAnalyst
             BusinessFacade.DataManager.DataManager.InsertAlbum(album);
 
             // A null parent maps to the root's children.
-            ObservableCollection<Album> PAlbum = album.ParentAlbum == null ? rootNode.ChildAlbums : album.ParentAlbum.ChildAlbums;
-            PAlbum.Clear();
+            ObservableCollection<Album> parentChildAlbums = album.ParentAlbum == null ? rootNode.ChildAlbums : album.ParentAlbum.ChildAlbums;
+            parentChildAlbums.Clear();
             foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(album.ParentAlbum))
             {
                 if (album.Id == child.Id)
                 {
                     // The reloaded instance replaces the local one because the tree's containers
-                    // are generated for the objects in PAlbum.
+                    // are generated for the objects in parentChildAlbums.
                     album = child;
                 }
-                PAlbum.Add(child);
+                parentChildAlbums.Add(child);
             }
             selectedItem.IsExpanded = true;
             albumToEdit = album;
@@ -403,9 +403,9 @@ namespace cellAnalyst
                new EditAlbumAfterAddingDelegate(EditAlbumAfterAdding),
                  albumToEdit);
         }
-        private void EditAlbumAfterAdding(Album NewAlbum)
+        private void EditAlbumAfterAdding(Album newAlbum)
         {
-            TreeViewItem selectedItem = GetItemFromAlbum(NewAlbum, null);
+            TreeViewItem selectedItem = GetItemFromAlbum(newAlbum, null);
             // Without a container the new album cannot be selected, and the rename would act on
             // the selected album instead, so it is left to the user.
             if (selectedItem == null)
@@ -413,7 +413,7 @@ namespace cellAnalyst
                 return;
             }
             selectedItem.IsSelected = true;
-            NewAlbum.IsInEditMode = true;
+            newAlbum.IsInEditMode = true;
         }
         private void OnEditAlbum(object sender, RoutedEventArgs e)
         {
@@ -439,18 +439,18 @@ namespace cellAnalyst
 
             // The album may have moved, so both its new parent's and its previous parent's child
             // lists are rebuilt from the database.
-            ObservableCollection<Album> PAlbum = album.ParentAlbum == null ? rootNode.ChildAlbums : album.ParentAlbum.ChildAlbums;
-            PAlbum.Clear();
+            ObservableCollection<Album> parentChildAlbums = album.ParentAlbum == null ? rootNode.ChildAlbums : album.ParentAlbum.ChildAlbums;
+            parentChildAlbums.Clear();
             foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(album.ParentAlbum))
             {
-                PAlbum.Add(child);
+                parentChildAlbums.Add(child);
             }
 
-            PAlbum = album.OldParentAlbum == null ? rootNode.ChildAlbums : album.OldParentAlbum.ChildAlbums;
-            PAlbum.Clear();
+            parentChildAlbums = album.OldParentAlbum == null ? rootNode.ChildAlbums : album.OldParentAlbum.ChildAlbums;
+            parentChildAlbums.Clear();
             foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(album.OldParentAlbum))
             {
-                PAlbum.Add(child);
+                parentChildAlbums.Add(child);
             }
         }
         private void OnLinkAlbum(object sender, RoutedEventArgs e)
@@ -467,17 +467,17 @@ namespace cellAnalyst
                 return;
             }
             LinkAlbum win = new LinkAlbum(SelectedAlbum);
-            Album LinkAlbum = win.GetLinkAlbum();
-            if (LinkAlbum == null)
+            Album targetAlbum = win.GetLinkAlbum();
+            if (targetAlbum == null)
             {
                 return;
             }
-            BusinessFacade.DataManager.DataManager.LinkAlbum(SelectedAlbum, LinkAlbum);
+            BusinessFacade.DataManager.DataManager.LinkAlbum(SelectedAlbum, targetAlbum);
             // Rebuilds the link target's children so the linked album shows up under it.
-            LinkAlbum.ChildAlbums.Clear();
-            foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(LinkAlbum))
+            targetAlbum.ChildAlbums.Clear();
+            foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(targetAlbum))
             {
-                LinkAlbum.ChildAlbums.Add(child);
+                targetAlbum.ChildAlbums.Add(child);
             }
         }
         private void OnLinkImageClick(object sender, RoutedEventArgs e)
@@ -496,13 +496,13 @@ namespace cellAnalyst
             {
                 LinkImage win = new LinkImage();    
                 {
-                    Album LinkAlbum = win.GetLinkImage(listOfImages);
-                    if (LinkAlbum == null)
+                    Album targetAlbum = win.GetLinkAlbum(listOfImages);
+                    if (targetAlbum == null)
                     {
                         return;
                     }
 
-                    BusinessFacade.DataManager.DataManager.LinkImages(listOfImages, LinkAlbum);
+                    BusinessFacade.DataManager.DataManager.LinkImages(listOfImages, targetAlbum);
                 }
             }
         }
@@ -834,11 +834,11 @@ namespace cellAnalyst
                     }
 
                     // A null or root previous parent maps to the root's children.
-                    ObservableCollection<Album> PAlbum = sourceAlbum.OldParentAlbum == null || sourceAlbum.OldParentAlbum.Id == -1 ? rootNode.ChildAlbums : sourceAlbum.OldParentAlbum.ChildAlbums;
-                    PAlbum.Clear();
+                    ObservableCollection<Album> parentChildAlbums = sourceAlbum.OldParentAlbum == null || sourceAlbum.OldParentAlbum.Id == -1 ? rootNode.ChildAlbums : sourceAlbum.OldParentAlbum.ChildAlbums;
+                    parentChildAlbums.Clear();
                     foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(sourceAlbum.OldParentAlbum))
                     {
-                        PAlbum.Add(child);
+                        parentChildAlbums.Add(child);
                     }
                 }
             }
@@ -890,14 +890,14 @@ namespace cellAnalyst
         /// </summary>
         private void SetWindowTitle()
         {
-            string db = "cellAnalyst";          
+            string title = "cellAnalyst";          
             string fName = BusinessFacade.DataManager.DataManager.GetFileName(true);
             
             if (fName != null)
             {
-                db = fName + " - " + db;
+                title = fName + " - " + title;
             }
-            Title = db;
+            Title = title;
         }
 
         private void OnDeleteDatabaseClick(object sender, RoutedEventArgs e)
@@ -925,11 +925,11 @@ namespace cellAnalyst
         {
             // A null parent maps to the root's children. The list is rebuilt so the imported
             // folder albums appear.
-            ObservableCollection<Album> PAlbum = ParentAlbum == null ? rootNode.ChildAlbums : ParentAlbum.ChildAlbums;
-            PAlbum.Clear();
+            ObservableCollection<Album> parentChildAlbums = ParentAlbum == null ? rootNode.ChildAlbums : ParentAlbum.ChildAlbums;
+            parentChildAlbums.Clear();
             foreach (Album child in BusinessFacade.DataManager.DataManager.GetChildAlbums(ParentAlbum))
             {
-                PAlbum.Add(child);
+                parentChildAlbums.Add(child);
             }
             MessageBox.Show("Folder tree structure was imported successfully.", "Import Folder");
         }
@@ -959,13 +959,13 @@ namespace cellAnalyst
                 return;
             }
 
-            ProgressWindow win2 = new ProgressWindow();
-            win2.Owner = this;
-            win2.ImportProgreeBar.Maximum = totalFilesNumber;
-            win2.Show();
+            ProgressWindow progressWindow = new ProgressWindow();
+            progressWindow.Owner = this;
+            progressWindow.ImportProgressBar.Maximum = totalFilesNumber;
+            progressWindow.Show();
             Thread Th = new Thread(DataManager.ImportFolder);
-            win2.WorkerThread = Th;
-            DataManager.advancePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(win2.AdvanceProgressBarPosition);            
+            progressWindow.WorkerThread = Th;
+            DataManager.advancePositionMethod = new BusinessFacade.Common.AdvancePositionDelegate(progressWindow.AdvanceProgressBarPosition);            
             DataManager.ParentAlbum = SelectedAlbum;
             DataManager.ImportFolderPath = folderPath;
             DataManager.ProcessSubfolders = processSubfolders;

@@ -17,7 +17,7 @@ namespace cellAnalyst
         /// <summary>
         /// Signature used to marshal EditAlbumAfterAdding from the timer thread.
         /// </summary>
-        private delegate void EditAlbumAfterAddingDelegate(Album NewAlbum);
+        private delegate void EditAlbumAfterAddingDelegate(Album newAlbum);
         public DbImageCollection DbImages;
         /// <summary>
         /// Read once through x:Static when the XAML loads, so a later replacement must be assigned

@@ -28,8 +28,8 @@ namespace cellAnalyst
 			_newAlbum=AlbumToEdit;
 			_selectedAlbum=AlbumToEdit.ParentAlbum;
 			PopulateComboBox();
-			StandardCheckBox.IsChecked=AlbumToEdit.Type==AlbumType.Standard;
-			DerivedCheckBox.IsChecked=AlbumToEdit.Type==AlbumType.Derived;
+			StandardRadioButton.IsChecked=AlbumToEdit.Type==AlbumType.Standard;
+			DerivedRadioButton.IsChecked=AlbumToEdit.Type==AlbumType.Derived;
 			NameTextBox.Text=AlbumToEdit.Name;
 			AnnotationTextBox.Text=AlbumToEdit.Annotation;
 			SQLQueryTextBox.Text=AlbumToEdit.SQLQuery;
@@ -114,12 +114,12 @@ namespace cellAnalyst
 			}
 			if(_newAlbum==null)
 			{
-				_newAlbum=new Album(long.MinValue,NameTextBox.Text,StandardCheckBox.IsChecked.Value?AlbumType.Standard:AlbumType.Derived,AnnotationTextBox.Text,SQLQueryTextBox.Text,(Album)((ComboBoxItem)ParentAlbumComboBox.SelectedItem).Tag);
+				_newAlbum=new Album(long.MinValue,NameTextBox.Text,StandardRadioButton.IsChecked.Value?AlbumType.Standard:AlbumType.Derived,AnnotationTextBox.Text,SQLQueryTextBox.Text,(Album)((ComboBoxItem)ParentAlbumComboBox.SelectedItem).Tag);
 			}
 			else
 			{
 				_newAlbum.Name=NameTextBox.Text;
-				_newAlbum.Type=StandardCheckBox.IsChecked.Value?AlbumType.Standard:AlbumType.Derived;
+				_newAlbum.Type=StandardRadioButton.IsChecked.Value?AlbumType.Standard:AlbumType.Derived;
 				_newAlbum.Annotation=AnnotationTextBox.Text;
 				_newAlbum.SQLQuery=SQLQueryTextBox.Text;
 				// The previous parent is kept before ParentAlbum is overwritten, so this order

@@ -75,9 +75,9 @@ namespace cellAnalyst
         /// </summary>
         private void RefreshWindow()
         {
-            ImportProgreeBar.Value += 1;
+            ImportProgressBar.Value += 1;
 
-            if (ImportProgreeBar.Value == ImportProgreeBar.Maximum)
+            if (ImportProgressBar.Value == ImportProgressBar.Maximum)
             {
                 Close();
             }

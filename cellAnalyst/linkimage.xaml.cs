@@ -74,8 +74,8 @@ namespace cellAnalyst {
 		/// <summary>
 		/// Returns null after Cancel or when OK is pressed with no album chosen.
 		/// </summary>
-		public Album GetLinkImage(List<DbImage> ImageToLink) {
-			_selectedImages = ImageToLink;
+		public Album GetLinkAlbum(List<DbImage> imagesToLink) {
+			_selectedImages = imagesToLink;
 			PopulateComboBox();
 			this.ShowDialog();
 			return _linkAlbum;
