@@ -23,10 +23,9 @@ namespace cellCounter {
         /// </summary>
         public BitmapFrame GetEnhancedImage(string fileName) {
             _originalFileName = fileName;
-            Uri myUri = new Uri(fileName);
             // Shown in both panes, so the preview starts identical to the original until a slider
             // moves.
-            BitmapFrame source = BitmapFrame.Create(myUri);
+            BitmapFrame source = BitmapFrame.Create(new Uri(fileName));
             OriginalImage.Source = source;
             NewImage.Source = source;
             ShowDialog();

@@ -25,8 +25,8 @@ namespace cellCounter
     {
         private ObservableCollection<PixObject> pixObjects = new ObservableCollection<PixObject>();
         private Point _selectedPoint = new Point();
-        private Point _actualSelectedArea1 = new Point();
-        private Point _actualSelectedArea2 = new Point();
+        private Point _actualSelectedAreaTopLeft = new Point();
+        private Point _actualSelectedAreaBottomRight = new Point();
         private const double PARAM_RESOLUTION = 100;
         private Rectangle _selectedArea = new Rectangle();
         private Guid _containerFormat;
@@ -126,8 +126,7 @@ namespace cellCounter
                 item.ImageControl = ImageView;
                 item.DrawShape();
                 pixObjects.Add(item);
-                INotifyPropertyChanged notify = item as INotifyPropertyChanged;
-                notify.PropertyChanged += new PropertyChangedEventHandler(pixObject_PropertyChanged);
+                item.PropertyChanged += new PropertyChangedEventHandler(pixObject_PropertyChanged);
             }
             SetResultLabelText(_analysis.DarkObjects + _analysis.LightObjects, _analysis.DarkObjects, _analysis.LightObjects);
         }
@@ -190,7 +189,7 @@ namespace cellCounter
             SizeLabel.Content = string.Format("Image size (width x height): {0} x {1}", bmpFrame.PixelWidth, bmpFrame.PixelHeight);
         }
 
-        // Display the enhance image window and apply the image transformations selected by the used in the preview.
+        // Display the enhance image window and apply the image transformations selected by the user in the preview.
         private void OnEnhanceImage(object sender, RoutedEventArgs e)
         {
             EnhanceImageWindow enhanceImageWnd = new EnhanceImageWindow();
@@ -301,7 +300,7 @@ namespace cellCounter
             int val = GetNextInt(streamReader);
             if (val == Int32.MinValue)
                 return false;
-            object[] valueObj = null;
+            object[] index = null;
             var objValue = (object)val;
             var objType = typeof(PixObject);
             PropertyInfo pInfo = objType.GetProperty(propertyName);
@@ -317,11 +316,11 @@ namespace cellCounter
                 if (val2 == Int32.MinValue)
                     return false;
                 int[] array = new int[] { val, val1, val2 };
-                valueObj = new object[0];
+                index = new object[0];
                 objValue = array;
             }
 
-            pInfo.SetValue(obj, objValue, valueObj);
+            pInfo.SetValue(obj, objValue, index);
             return true;
         }
 
@@ -436,8 +435,7 @@ namespace cellCounter
 
         private void SaveAnalysisCloseCallback()
         {
-            AnalysisCompleteDelegate del = new AnalysisCompleteDelegate(SaveAnalysisCloseComplete);
-            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, del);
+            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new AnalysisCompleteDelegate(SaveAnalysisCloseComplete));
         }
 
         private void SaveAnalysisCloseComplete()
@@ -448,8 +446,7 @@ namespace cellCounter
 
         private void SaveAnalysisCallback()
         {
-            AnalysisCompleteDelegate del = new AnalysisCompleteDelegate(SaveAnalysisComplete);
-            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, del);
+            this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new AnalysisCompleteDelegate(SaveAnalysisComplete));
         }
 
         private void SaveAnalysisComplete()
@@ -569,8 +566,8 @@ namespace cellCounter
             double height = bmpFrame.PixelHeight;
             if (_analysisType == AnalysisType.RoiAnalysis)
             {
-                width = Math.Abs(_actualSelectedArea1.X - _actualSelectedArea2.X);
-                height = Math.Abs(_actualSelectedArea1.Y - _actualSelectedArea2.Y);
+                width = Math.Abs(_actualSelectedAreaTopLeft.X - _actualSelectedAreaBottomRight.X);
+                height = Math.Abs(_actualSelectedAreaTopLeft.Y - _actualSelectedAreaBottomRight.Y);
             }
 
             // The 2,000,000-pixel limit applies to the region when one is set, otherwise to the
@@ -611,10 +608,10 @@ namespace cellCounter
                     // current scale, not from _actualSelectedArea.
                     int x = (int)((double)_selectedArea.GetValue(Canvas.LeftProperty) / widthScaleFactor);
                     int y = (int)((double)_selectedArea.GetValue(Canvas.TopProperty) / heightScaleFactor);
-                    int width2 = (int)(_selectedArea.Width / widthScaleFactor);
-                    int height2 = (int)(_selectedArea.Height / heightScaleFactor);
+                    int cropWidth = (int)(_selectedArea.Width / widthScaleFactor);
+                    int cropHeight = (int)(_selectedArea.Height / heightScaleFactor);
 
-                    croppedBmp = new CroppedBitmap((BitmapSource)ImageView.Source, new Int32Rect(x, y, width2, height2));
+                    croppedBmp = new CroppedBitmap((BitmapSource)ImageView.Source, new Int32Rect(x, y, cropWidth, cropHeight));
                 }
 
                 // Save the image to the temporary file.
@@ -729,7 +726,7 @@ namespace cellCounter
                 _selectedArea.Width = Math.Abs(deltaWidth);
                 _selectedArea.Height = Math.Abs(deltaHeight);
 
-                // The corners are ordered so that point 1 is always the top-left in image pixels,
+                // The corners are ordered so that the first is always the top-left in image pixels,
                 // whichever way the drag goes.
                 int x1 = deltaWidth < 0 ? (int)(mousePoint.X / widthScaleFactor) :
                     (int)(_selectedPoint.X / widthScaleFactor);
@@ -741,10 +738,10 @@ namespace cellCounter
                 int y2 = deltaHeight < 0 ? (int)(_selectedPoint.Y / heightScaleFactor) :
                     (int)(mousePoint.Y / heightScaleFactor);
 
-                _actualSelectedArea1.X = x1;
-                _actualSelectedArea1.Y = y1;
-                _actualSelectedArea2.X = x2;
-                _actualSelectedArea2.Y = y2;
+                _actualSelectedAreaTopLeft.X = x1;
+                _actualSelectedAreaTopLeft.Y = y1;
+                _actualSelectedAreaBottomRight.X = x2;
+                _actualSelectedAreaBottomRight.Y = y2;
                 RegionLabel.Content = string.Format("Region: Rectangle ({0}, {1}) - ({2}, {3})", x1, y1, x2, y2);
 
                 // Update the processing time label.
@@ -827,8 +824,7 @@ namespace cellCounter
                     nloR++;
 
                 pixObjects.Add(pixObject);
-                INotifyPropertyChanged notify = pixObject as INotifyPropertyChanged;
-                notify.PropertyChanged += new PropertyChangedEventHandler(pixObject_PropertyChanged);
+                pixObject.PropertyChanged += new PropertyChangedEventHandler(pixObject_PropertyChanged);
             } while (pixObjects.Count != maxObjects);
 
             PixcavatorFacade.ndoR = ndoR;
@@ -856,7 +852,7 @@ namespace cellCounter
                 _analysis.ImageId = _initialImage.Id;
                 _analysis.Size = PixcavatorFacade.area;
                 _analysis.Contrast = PixcavatorFacade.contrast;
-                _analysis.Roundness = 0;
+                _analysis.Roundness = PixcavatorFacade.roundness;
                 _analysis.Saliency = PixcavatorFacade.saliency;
                 _analysis.LightObjects = PixcavatorFacade.nloR;
                 _analysis.DarkObjects = PixcavatorFacade.ndoR;
@@ -933,8 +929,7 @@ namespace cellCounter
             double value = PARAM_RESOLUTION - sliderPos;
             double realValueSegment = maxValue - minValue;
             double logValue = Math.Log(value + 1) / Math.Log(PARAM_RESOLUTION + 1);
-            double retValue = minValue + Math.Round((1 - logValue) * realValueSegment);
-            return retValue;
+            return minValue + Math.Round((1 - logValue) * realValueSegment);
         }
 
         // Detach the text change handler from a UI element.
@@ -984,13 +979,13 @@ namespace cellCounter
             double widthScaleFactor = ImageView.Source.Width == 0 ?
                 1 : ImageView.ActualWidth / (ImageView.Source as BitmapFrame).PixelWidth;
 
-            _selectedPoint.X = _actualSelectedArea1.X * widthScaleFactor;
-            _selectedPoint.Y = _actualSelectedArea1.Y * heightScaleFactor;
+            _selectedPoint.X = _actualSelectedAreaTopLeft.X * widthScaleFactor;
+            _selectedPoint.Y = _actualSelectedAreaTopLeft.Y * heightScaleFactor;
 
             _selectedArea.SetValue(Canvas.LeftProperty, _selectedPoint.X);
             _selectedArea.SetValue(Canvas.TopProperty, _selectedPoint.Y);
-            _selectedArea.Width = (_actualSelectedArea2.X - _actualSelectedArea1.X) * widthScaleFactor;
-            _selectedArea.Height = (_actualSelectedArea2.Y - _actualSelectedArea1.Y) * heightScaleFactor;
+            _selectedArea.Width = (_actualSelectedAreaBottomRight.X - _actualSelectedAreaTopLeft.X) * widthScaleFactor;
+            _selectedArea.Height = (_actualSelectedAreaBottomRight.Y - _actualSelectedAreaTopLeft.Y) * heightScaleFactor;
         }
 
         protected void ImageView_MouseUp(object sender, MouseButtonEventArgs e)
@@ -1044,12 +1039,11 @@ namespace cellCounter
                 PixObject pObject = null;
                 foreach (PixObject item in pixObjects)
                 {
-                    Point pt = item.Location;
                     // Object locations are in image pixels, so they are scaled to display
                     // coordinates to match the mouse. Squared distance is enough to find the
                     // minimum.
-                    Point item2 = new Point(pt.X * widthScaleFactor, item.Location.Y * heightScaleFactor);
-                    double dist = ((item2.X - mousePoint.X) * (item2.X - mousePoint.X)) + ((item2.Y - mousePoint.Y) * (item2.Y - mousePoint.Y));
+                    Point scaledLocation = new Point(item.Location.X * widthScaleFactor, item.Location.Y * heightScaleFactor);
+                    double dist = ((scaledLocation.X - mousePoint.X) * (scaledLocation.X - mousePoint.X)) + ((scaledLocation.Y - mousePoint.Y) * (scaledLocation.Y - mousePoint.Y));
                     if (dist < minDist)
                     {
                         minDist = dist;
@@ -1064,9 +1058,8 @@ namespace cellCounter
         // Updates the label that displays the number of detected objects.
         private void SetResultLabelText(long total, long darkObjects, long lightObjects)
         {
-            string text = string.Format("Analysis summary: {0} dark objects, {1} light objects, {2} total.",
+            ResultLabel.Content = string.Format("Analysis summary: {0} dark objects, {1} light objects, {2} total.",
                 darkObjects, lightObjects, total);
-            ResultLabel.Content = text;
         }
 
         // Calculates the amount of time (an approximation) to analyze the image or
@@ -1079,8 +1072,8 @@ namespace cellCounter
 
             if (_analysisType == AnalysisType.RoiAnalysis)
             {
-                width = Math.Abs(_actualSelectedArea1.X - _actualSelectedArea2.X);
-                height = Math.Abs(_actualSelectedArea1.Y - _actualSelectedArea2.Y);
+                width = Math.Abs(_actualSelectedAreaTopLeft.X - _actualSelectedAreaBottomRight.X);
+                height = Math.Abs(_actualSelectedAreaTopLeft.Y - _actualSelectedAreaBottomRight.Y);
             }
 
             // The estimate is 40 seconds per million pixels. Example: 1000 x 1000 gives 40.00

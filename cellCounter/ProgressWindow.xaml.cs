@@ -42,8 +42,7 @@ namespace cellCounter
         {
             // Runs the refresh on the window's UI thread, since the progress bar can only be
             // touched there. Invoke blocks the calling worker until the refresh has finished.
-            RefreshWindowDelegate dgRefresh = new RefreshWindowDelegate(RefreshWindow);
-            Dispatcher.Invoke(DispatcherPriority.Normal, dgRefresh);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new RefreshWindowDelegate(RefreshWindow));
         }
 
 		/// <summary>
