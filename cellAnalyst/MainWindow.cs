@@ -222,8 +222,7 @@ namespace cellAnalyst
         /// </summary>
         private void BulkAnalysisCallback(Album ParentAlbum)
         {
-            BusinessFacade.Common.RefreshAlbumsDelegate Method = new BusinessFacade.Common.RefreshAlbumsDelegate(BulkAnalysisComplete);
-            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, Method, null);
+            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new BusinessFacade.Common.RefreshAlbumsDelegate(BulkAnalysisComplete), null);
         }
         private void BulkAnalysisComplete(Album ParentAlbum)
         {
@@ -918,8 +917,7 @@ namespace cellAnalyst
         /// </summary>
         private void ImportFolderCallback(Album ParentAlbum)
         {
-            BusinessFacade.Common.RefreshAlbumsDelegate Method = new BusinessFacade.Common.RefreshAlbumsDelegate(ImportFolderComplete);
-            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, Method, ParentAlbum);
+            Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new BusinessFacade.Common.RefreshAlbumsDelegate(ImportFolderComplete), ParentAlbum);
         }
         private void ImportFolderComplete(Album ParentAlbum)
         {

@@ -47,8 +47,7 @@ namespace cellAnalyst
         /// <param name="fileName">the name of the current file</param>
         internal void InitializeProgressBar(String fileName)
         {
-            ShowFileNameDelegate dgShow = new ShowFileNameDelegate(ShowFileName);
-            Dispatcher.Invoke(DispatcherPriority.Normal, dgShow, fileName);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new ShowFileNameDelegate(ShowFileName), fileName);
         }
 
         /// <summary>
@@ -57,8 +56,7 @@ namespace cellAnalyst
         /// <param name="fileName">the name of the current file</param>
         internal void AdvanceProgressBarPosition(String fileName)
         {
-            RefreshWindowDelegate dgRefresh = new RefreshWindowDelegate(RefreshWindow);
-            Dispatcher.Invoke(DispatcherPriority.Normal, dgRefresh);
+            Dispatcher.Invoke(DispatcherPriority.Normal, new RefreshWindowDelegate(RefreshWindow));
         }
 
         #endregion
