@@ -94,17 +94,17 @@ namespace cellViewer
 
         internal void OpenImage(string imagePath)
         {
-            BitmapFrame defaultIcon = null;
+            BitmapFrame firstFrame = null;
             Uri imageUri = new Uri(imagePath);
             if (_stack != null)
                 _stack = null;
 
             _imagePath = imagePath;
             
-            TiffPropertyLoader tpml = new TiffPropertyLoader(imagePath);
+            TiffPropertyLoader propertyLoader = new TiffPropertyLoader(imagePath);
             StkLoader.FileInfo[] bounds = null;
 
-            bounds = tpml.GetDimensionBounds();
+            bounds = propertyLoader.GetDimensionBounds();
             if (bounds != null)
                 bounds[0].url = imagePath;
 
@@ -131,13 +131,13 @@ namespace cellViewer
             // STK path needs bounds to be non-null.
             if (!imagePath.ToUpper().Contains(".STK"))
             {
-                defaultIcon = BitmapFrame.Create(imageUri);
+                firstFrame = BitmapFrame.Create(imageUri);
                 // Remembered so saving writes the same container format as the source.
-                _containerFormat = defaultIcon.Decoder.CodecInfo.ContainerFormat;
+                _containerFormat = firstFrame.Decoder.CodecInfo.ContainerFormat;
                 
-                _stack = new BitmapFrame[defaultIcon.Decoder.Frames.Count];
-                for (int i = 0; i < defaultIcon.Decoder.Frames.Count; i++)
-                    _stack[i] = defaultIcon.Decoder.Frames[i];
+                _stack = new BitmapFrame[firstFrame.Decoder.Frames.Count];
+                for (int i = 0; i < firstFrame.Decoder.Frames.Count; i++)
+                    _stack[i] = firstFrame.Decoder.Frames[i];
             }
             else
             {
@@ -149,9 +149,7 @@ namespace cellViewer
 
             RefreshImages();
 
-            System.IO.FileInfo fi = new System.IO.FileInfo(imagePath);
-            Title = fi.Name + " - cellViewer";
-            fi = null;
+            Title = new System.IO.FileInfo(imagePath).Name + " - cellViewer";
 
             ApplyFilterMenuItem.IsEnabled = true;
             // Calling the handler directly also sets the toggle buttons, so a single-frame file
@@ -197,7 +195,7 @@ namespace cellViewer
                 DateTime currentTime = DateTime.Now;
                 // Fields are not zero-padded and have one-second resolution. Two saves within the
                 // same second get the same name, and FileMode.Create overwrites the first.
-                string dateTime = string.Format ("{0}.{1}.{2}_{3}.{4}.{5}", currentTime.Month.ToString (),
+                string timestamp = string.Format ("{0}.{1}.{2}_{3}.{4}.{5}", currentTime.Month.ToString (),
                                                                             currentTime.Day.ToString (),
                                                                             currentTime.Year.ToString (),
                                                                             currentTime.Hour.ToString (),
@@ -206,7 +204,7 @@ namespace cellViewer
                                                 );
                 // The copy goes beside the source with the source's extension, e.g. cells.tif
                 // becomes cells_<timestamp>.tif.
-                string output = System.IO.Path.GetDirectoryName (_imagePath) + "\\" + System.IO.Path.GetFileNameWithoutExtension (_imagePath) + "_" + dateTime + System.IO.Path.GetExtension (_imagePath);
+                string output = System.IO.Path.GetDirectoryName (_imagePath) + "\\" + System.IO.Path.GetFileNameWithoutExtension (_imagePath) + "_" + timestamp + System.IO.Path.GetExtension (_imagePath);
 
                 FileStream stream = new FileStream(output, FileMode.Create, FileAccess.ReadWrite);
 
@@ -394,12 +392,12 @@ namespace cellViewer
 
             // GetTempFileName creates an empty file to reserve a unique name. Only the name is
             // kept, with an extension appended, and the reserved file is deleted.
-            string tempFileName = System.IO.Path.GetTempFileName();
-            string inputFileName = tempFileName + ".jpg";
-            File.Delete(tempFileName);
-            string tempFileName2 = System.IO.Path.GetTempFileName();
-            outputFileName = tempFileName2 + ".bmp";
-            File.Delete(tempFileName2);
+            string inputTempFileName = System.IO.Path.GetTempFileName();
+            string inputFileName = inputTempFileName + ".jpg";
+            File.Delete(inputTempFileName);
+            string outputTempFileName = System.IO.Path.GetTempFileName();
+            outputFileName = outputTempFileName + ".bmp";
+            File.Delete(outputTempFileName);
 
             bool argsCorrect;
 

@@ -27,9 +27,9 @@ namespace cellViewer
         {
             InitializeComponent();
 
-            CultureInfo nfi = Thread.CurrentThread.CurrentCulture;
-            VarianceTextBox.Text = "2" + nfi.NumberFormat.CurrencyDecimalSeparator + "0";
-            MaxKernelWidthTextBox.Text = "10" + nfi.NumberFormat.CurrencyDecimalSeparator + "0";
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            VarianceTextBox.Text = "2" + culture.NumberFormat.CurrencyDecimalSeparator + "0";
+            MaxKernelWidthTextBox.Text = "10" + culture.NumberFormat.CurrencyDecimalSeparator + "0";
         }
 
         #endregion
