@@ -82,7 +82,7 @@ namespace BusinessFacade.Model
         /// </summary>
         public void CalculateProperties()
         {
-            Type = Dim == 0 ? PixObjectType.Dark : PixObjectType.Light;
+            Type = Dim == Pixcavator.Engine.DarkDim ? PixObjectType.Dark : PixObjectType.Light;
             double x = 0;
             double y = 0;
             foreach (Point point in _contour)

@@ -1,5 +1,5 @@
-// Stand-in for the outside Pixcavator object-analysis engine, written for this project from the
-// description in DESIGN.md ("The analysis engine"). It is not the original engine.
+// Stand-in for the outside Pixcavator object-analysis engine, written for this project. It is not
+// the original engine.
 
 using System.Drawing;
 

@@ -1,6 +1,6 @@
-// Stand-in for the outside Pixcavator object-analysis engine, written for this project from the
-// description in DESIGN.md ("The analysis engine"). It is not the original engine: it computes the
-// dark and light objects of an image with a union-find over the pixels, sorted from dark to light.
+// Stand-in for the outside Pixcavator object-analysis engine, written for this project. It is not
+// the original engine: it computes the dark and light objects of an image with a union-find over
+// the pixels, sorted from dark to light.
 
 using System;
 using System.Collections.Generic;
